@@ -1,0 +1,7 @@
+using System.Windows.Forms;
+using Aoc.Core;
+using Solvelin.Ace;
+
+namespace Solvelin.Ace.UI
+{
+}
