@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using Solvelin.Aoc;
+using Aoc;
 using System.Text.RegularExpressions;
 using System.IO;
 

@@ -1,7 +1,0 @@
-using System.Windows.Forms;
-using Aoc.Core;
-using Solvelin.Ace;
-
-namespace Solvelin.Ace.UI
-{
-}

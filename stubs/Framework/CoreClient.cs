@@ -1,0 +1,669 @@
+// Stand-in for the maker's data-core client library (Aoc.Core, Aoc.CoreClient): talks to stubs/core
+// over a line-based text protocol on TCP (one request line, the reply until the server closes).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+
+namespace Aoc.Core
+{
+	public class Item
+	{
+		public Item(string symbol, string name) { Symbol = symbol; Name = name; }
+		public string Symbol { get; private set; }
+		public string Name { get; private set; }
+		public override string ToString() { return Symbol; }
+	}
+
+	/// <summary>A branch-header row of a cluster.</summary>
+	public class ItemHeader : Item
+	{
+		public ItemHeader(string text) : base(text, text) { }
+	}
+
+	public class Field
+	{
+		public Field(string name) { Name = name; }
+		public string Name { get; private set; }
+		public override string ToString() { return Name; }
+	}
+
+	public class FieldInfo
+	{
+		public Field Field { get; set; }
+	}
+
+	/// <summary>A property the layout serializer writes and reads.</summary>
+	[AttributeUsage(AttributeTargets.Property)]
+	public class SaveableAttribute : Attribute
+	{
+	}
+
+	[AttributeUsage(AttributeTargets.All)]
+	public class GlobalizedDisplayNameAttribute : System.ComponentModel.DisplayNameAttribute
+	{
+		public GlobalizedDisplayNameAttribute(string displayName) : base(Locale.GetString(displayName)) { }
+	}
+
+	[AttributeUsage(AttributeTargets.All)]
+	public class GlobalizedCategoryAttribute : System.ComponentModel.CategoryAttribute
+	{
+		public GlobalizedCategoryAttribute(string category) : base(Locale.GetString(category)) { }
+	}
+
+	/// <summary>A sub-object the object browser can navigate to.</summary>
+	[AttributeUsage(AttributeTargets.Property)]
+	public class AceObjectAttribute : Attribute
+	{
+	}
+
+	/// <summary>The property is loaded after the one named.</summary>
+	[AttributeUsage(AttributeTargets.Property)]
+	public class DependsOnAttribute : Attribute
+	{
+		public DependsOnAttribute(string propertyName) { PropertyName = propertyName; }
+		public string PropertyName { get; private set; }
+	}
+}
+
+namespace Aoc.Core.Curve
+{
+	public class CurveDataManager
+	{
+		static readonly CurveDataManager s_Instance = new CurveDataManager();
+		public static CurveDataManager Instance { get { return s_Instance; } }
+		public Aoc.CoreClient.CoreClient CoreClient { get; set; }
+	}
+}
+
+namespace Aoc.Core.Notifier
+{
+	/// <summary>A user told of information the core pushes (the external providers' status).</summary>
+	public interface ICoreInfoUser : Aoc.CoreClient.ICoreClientUser
+	{
+		void ProcessResult(XElement elm);
+		string LastValue { get; set; }
+	}
+}
+
+namespace Aoc.CoreClient
+{
+	using Aoc.Core;
+
+	public enum ConnectionStatus { Disconnected, Connecting, Connected }
+	public enum EScope { Pre, Post }
+
+	public interface ICoreClientUser
+	{
+		void OnConnected();
+		void OnPermissions();
+	}
+
+	/// <summary>Receives a cluster's updates.</summary>
+	public interface IClusterUser
+	{
+		void OnClusterUpdate(ClusterUpdates updates);
+	}
+
+	public interface ICoreMainClient : ICoreClientUser
+	{
+		void OnCoreLoginError(string err);
+		void OnCoreErrorMessage(string err);
+		void OnCoreErrorRetry(string msg);
+	}
+
+	public interface ICoreFileNotifyUser
+	{
+		void OnNotifyCoreFile(FileInfo fi);
+	}
+
+	public class SpreadHelper
+	{
+		public int ReqFromCoreCount { get; set; }
+	}
+
+	public class AocHistUser
+	{
+		public static int CoreUpdateInterval { get; set; }
+		public static int ForceUpdateInterval { get; set; }
+	}
+
+	public class AocItemTradesClient
+	{
+		public static int CoreUpdateInterval { get; set; }
+	}
+
+	/// <summary>The connection to the data server ("core").</summary>
+	public class CoreClient
+	{
+		static readonly CoreClient s_Instance = new CoreClient();
+		public static CoreClient Instance { get { return s_Instance; } }
+
+		readonly object m_Lock = new object();
+		readonly List<ICoreClientUser> m_Users = new List<ICoreClientUser>();
+		readonly HashSet<string> m_CachedItems = new HashSet<string>();
+		readonly HashSet<string> m_CachedFields = new HashSet<string>();
+		string m_User = "", m_Password = "", m_App = "", m_Version = "";
+		string m_LastError;
+		volatile ConnectionStatus m_Status = ConnectionStatus.Disconnected;
+		volatile bool m_DataConnected, m_Upgrading;
+		Thread m_StatusThread;
+		int m_Interval = 1000;
+
+		protected CoreClient()
+		{
+			SpreadHelper = new SpreadHelper();
+			MaxItemSearchResult = 100;
+		}
+
+		public string CoreUrl { get; private set; }
+		public string IISUrl { get; private set; }
+		public string DownloadFolder { get; private set; }
+		public SpreadHelper SpreadHelper { get; private set; }
+		public Aoc.Web.WebProxyMode WebProxyMode { get; set; }
+		public int SpreadNicDuration { get; set; }
+		public int MaxItemSearchResult { get; set; }
+		public int RemoteTokenDuration { get; private set; }
+		public bool DisconnectedOnExit { get; private set; }
+
+		public void SetRemoteTokenDuration(int minutes) { RemoteTokenDuration = minutes; }
+
+		#region protocol
+		/// <summary>"net.tcp://host:port" → endpoint; "localhost" is the loopback address.</summary>
+		public static IPEndPoint ParseUrl(string url)
+		{
+			var uri = new Uri(url);
+			IPAddress ip;
+			if (uri.Host == "localhost") ip = IPAddress.Loopback;
+			else if (!IPAddress.TryParse(uri.Host, out ip)) ip = Dns.GetHostAddresses(uri.Host).First();
+			return new IPEndPoint(ip, uri.Port);
+		}
+
+		/// <summary>Sends one request to the core at <paramref name="url"/> and returns its reply.</summary>
+		public static string Request(string url, int timeoutMs, params string[] parts)
+		{
+			using (var tcp = new TcpClient())
+			{
+				IPEndPoint ep = ParseUrl(url);
+				if (!tcp.ConnectAsync(ep.Address, ep.Port).Wait(timeoutMs)) throw new IOException("core does not answer at " + url);
+				tcp.ReceiveTimeout = timeoutMs * 4;
+				var stream = tcp.GetStream();
+				byte[] line = Encoding.UTF8.GetBytes(String.Join("\t", parts.Select(p => (p ?? "").Replace('\t', ' ').Replace('\n', ' '))) + "\n");
+				stream.Write(line, 0, line.Length);
+				using (var reader = new StreamReader(stream, Encoding.UTF8))
+				{
+					return reader.ReadToEnd().TrimEnd('\r', '\n');
+				}
+			}
+		}
+
+		string Ask(params string[] parts)
+		{
+			if (String.IsNullOrEmpty(CoreUrl)) throw new InvalidOperationException("not connected");
+			return Request(CoreUrl, 3000, parts);
+		}
+		#endregion
+
+		#region connection
+		public bool Initialize(string iisUrl, string coreUrl, string user, string password, string appName, string appVersion, int updateIntervalMs, string downloadFolder)
+		{
+			m_User = user ?? ""; m_Password = password ?? ""; m_App = appName; m_Version = appVersion;
+			m_Interval = Math.Max(updateIntervalMs, 100);
+			DownloadFolder = downloadFolder;
+			IISUrl = iisUrl ?? "";
+			m_LastError = null;
+			if (!String.IsNullOrEmpty(IISUrl))
+			{
+				var dealer = new Solvelin.Ace.Web.AocDealerHelper(WebProxyMode);
+				var parms = new Dictionary<string, string>();
+				string token = dealer.GetToken(IISUrl, m_User, m_Password, appName, "", ref parms);
+				if (token == null || token.StartsWith("!error"))
+				{
+					m_LastError = "!iiserr!login!" + dealer.ConnectionError;
+					return false;
+				}
+				if (String.IsNullOrEmpty(coreUrl) && parms.ContainsKey("core")) coreUrl = parms["core"];
+			}
+			return Connect(coreUrl);
+		}
+
+		bool Connect(string coreUrl)
+		{
+			if (String.IsNullOrEmpty(coreUrl))
+			{
+				m_LastError = "no core address";
+				return false;
+			}
+			string reply = null;
+			m_Status = ConnectionStatus.Connecting;
+			// A core that is still starting is waited for up to 10 seconds.
+			DateTime giveUp = DateTime.Now.AddSeconds(10);
+			while (reply == null)
+			{
+				try
+				{
+					reply = Request(coreUrl, 3000, "LOGIN", m_User, m_Password, m_App, m_Version);
+				}
+				catch (Exception e)
+				{
+					if (DateTime.Now > giveUp || !(e is IOException || e is SocketException || e is AggregateException))
+					{
+						m_LastError = e.Message;
+						m_Status = ConnectionStatus.Disconnected;
+						return false;
+					}
+					Thread.Sleep(300);
+				}
+			}
+			if (!reply.StartsWith("OK"))
+			{
+				m_LastError = reply;
+				m_Status = ConnectionStatus.Disconnected;
+				return false;
+			}
+			CoreUrl = coreUrl;
+			m_Status = ConnectionStatus.Connected;
+			PollStatus();
+			if (m_StatusThread == null)
+			{
+				m_StatusThread = new Thread(StatusLoop) { IsBackground = true, Name = "CoreClientStatus" };
+				m_StatusThread.Start();
+			}
+			foreach (var u in Users) u.OnConnected();
+			return true;
+		}
+
+		List<ICoreClientUser> Users { get { lock (m_Lock) return m_Users.ToList(); } }
+
+		void StatusLoop()
+		{
+			while (true)
+			{
+				Thread.Sleep(m_Interval);
+				if (DisconnectedOnExit) return;
+				if (String.IsNullOrEmpty(CoreUrl) || m_Status == ConnectionStatus.Disconnected && m_Disconnected) continue;
+				PollStatus();
+			}
+		}
+
+		bool m_Disconnected;
+		volatile Dictionary<string, string> m_StatusValues = new Dictionary<string, string>();
+
+		/// <summary>A value of the core's last status answer ("msg", "data", "upgrading"); null when absent.</summary>
+		public string GetStatusValue(string key)
+		{
+			string v;
+			return m_StatusValues.TryGetValue(key, out v) ? v : null;
+		}
+
+		/// <summary>The core's news messages after <paramref name="lastId"/>, which moves to the last one read.</summary>
+		public List<string> GetNews(ref int lastId)
+		{
+			var news = new List<string>();
+			foreach (string line in Lines(Ask("NEWS", lastId.ToString())))
+			{
+				string[] f = line.Split('\t');
+				int id;
+				if (f.Length < 2 || !Int32.TryParse(f[0], out id)) continue;
+				news.Add(f[1]);
+				lastId = Math.Max(lastId, id);
+			}
+			return news;
+		}
+
+		static IEnumerable<string> Lines(string reply)
+		{
+			return reply.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0);
+		}
+
+		void PollStatus()
+		{
+			try
+			{
+				var values = ParseValues(Ask("STATUS"));
+				m_StatusValues = values;
+				m_DataConnected = values.ContainsKey("data") && values["data"] == "1";
+				m_Upgrading = values.ContainsKey("upgrading") && values["upgrading"] == "1";
+				if (m_Status != ConnectionStatus.Connected)
+				{
+					m_Status = ConnectionStatus.Connected;
+					Request(CoreUrl, 3000, "LOGIN", m_User, m_Password, m_App, m_Version);
+				}
+			}
+			catch (Exception)
+			{
+				m_Status = ConnectionStatus.Disconnected;
+			}
+		}
+
+		/// <summary>"a=1\tb=2" → dictionary.</summary>
+		public static Dictionary<string, string> ParseValues(string reply)
+		{
+			var d = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			foreach (string part in reply.Split('\t', '\n'))
+			{
+				int eq = part.IndexOf('=');
+				if (eq > 0) d[part.Substring(0, eq).Trim()] = part.Substring(eq + 1).Trim();
+			}
+			return d;
+		}
+
+		public bool TestConnection(string url)
+		{
+			try
+			{
+				return Request(url, 1000, "TEST") == "OK";
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>False with the core's refusal in <paramref name="error"/>; throws when no core answers.</summary>
+		public bool PingCoreUrl(string url, string user, string clientName, string clientVersion, ref string error)
+		{
+			string reply = Request(url, 3000, "PING", user, clientName, clientVersion);
+			if (reply == "OK") return true;
+			error = reply;
+			return false;
+		}
+
+		public bool ReinitConnection(string iisUrl, string coreUrl, string user, string app, string password)
+		{
+			throw new NotImplementedException();
+		}
+
+		public void ChangeCore(string url)
+		{
+			throw new NotImplementedException();
+		}
+
+		public ConnectionStatus GetConnectionStatus() { return m_Status; }
+		public bool IsM2kDataConnected { get { return m_DataConnected; } }
+		public bool IsCoreUpgrading { get { return m_Upgrading; } }
+		public string GetInternetConnectionLastError() { return m_LastError; }
+
+		public void RegisterCoreClientUser(ICoreClientUser user)
+		{
+			lock (m_Lock)
+			{
+				if (!m_Users.Contains(user)) m_Users.Add(user);
+			}
+		}
+
+		public void UnRegisterCoreClientUser(ICoreClientUser user)
+		{
+			lock (m_Lock) m_Users.Remove(user);
+		}
+
+		public void DisconnectFromCore()
+		{
+			if (String.IsNullOrEmpty(CoreUrl)) return;
+			try
+			{
+				Ask("LOGOUT", m_User);
+			}
+			catch (Exception)
+			{
+			}
+			m_Disconnected = true;
+			m_Status = ConnectionStatus.Disconnected;
+		}
+
+		public void EndUpdates()
+		{
+		}
+
+		public void SetDisconnectedOnExit() { DisconnectedOnExit = true; }
+		#endregion
+
+		#region cache
+		public void SetItemsToCache(IEnumerable<string> symbols)
+		{
+			lock (m_Lock) m_CachedItems.UnionWith(symbols);
+		}
+
+		public void SetFieldsToCache(IEnumerable<string> fields)
+		{
+			lock (m_Lock) m_CachedFields.UnionWith(fields);
+		}
+
+		public IEnumerable<string> GetCachedItems() { lock (m_Lock) return m_CachedItems.ToList(); }
+		public IEnumerable<string> GetCachedFields() { lock (m_Lock) return m_CachedFields.ToList(); }
+
+		public void ClearAllCache()
+		{
+			throw new NotImplementedException();
+		}
+
+		public void OnHierarchyChanged()
+		{
+			throw new NotImplementedException();
+		}
+		#endregion
+
+		#region properties
+		/// <summary>The core's property; "" when it has none.</summary>
+		public string GetCoreProperty(string name) { return Ask("PROP", name); }
+		public string GetCoreUserProperty(string name) { return Ask("USERPROP", m_User, name); }
+
+		public string GetCorePath(string prop)
+		{
+			throw new NotImplementedException();
+		}
+
+		public string GetCorePath(EScope scope)
+		{
+			throw new NotImplementedException();
+		}
+
+		public string GetChatUrl() { return GetCoreProperty("ChatUrl"); }
+		public string GetRssUrl() { return GetCoreProperty("RssUrl"); }
+		public string M2KConnectionMode { get { return GetCoreProperty("M2KConnectionMode"); } }
+		public string M2KTcpServe { get { return GetCoreProperty("M2KTcpServe"); } }
+
+		public void ProviderCommand(string cmd)
+		{
+			throw new NotImplementedException();
+		}
+		#endregion
+
+		#region data
+		public int ClusterUpdCount { get; private set; }
+		public int ClusterRefreshCount { get; private set; }
+		public int ActiveClustersCount { get; private set; }
+
+		public void RefreshAllClusters()
+		{
+		}
+
+		public Cluster CreateCluster(string query, object owner)
+		{
+			throw new NotImplementedException();
+		}
+
+		readonly Dictionary<string, Item> m_Items = new Dictionary<string, Item>(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>The item by symbol; null when the core has none.</summary>
+		public Item GetItem(string name)
+		{
+			if (String.IsNullOrEmpty(name)) return null;
+			lock (m_Lock)
+			{
+				Item known;
+				if (m_Items.TryGetValue(name, out known)) return known;
+			}
+			string[] f = Ask("ITEM", name).Split('\t');
+			if (f.Length < 2 || f[0] == "") return null;
+			var item = new Item(f[0], f[1]);
+			lock (m_Lock)
+			{
+				m_Items[name] = item;
+				m_CachedItems.Add(item.Symbol);
+			}
+			return item;
+		}
+
+		public Field GetField(string name)
+		{
+			if (String.IsNullOrEmpty(name)) return null;
+			lock (m_Lock) m_CachedFields.Add(name);
+			return new Field(name);
+		}
+
+		/// <summary>The item's value of the field; null when it has none.</summary>
+		public object GetData(Item item, Field field, object extra)
+		{
+			if (item == null || field == null) return null;
+			string reply = Ask("DATA", item.Symbol, field.Name);
+			return reply.StartsWith("!") ? null : reply;
+		}
+
+		/// <summary>The core's alerts on the item ("" = all); with <paramref name="occurredOnly"/>, only those that fired.</summary>
+		public Alert[] GetAlerts(string itemId, bool occurredOnly)
+		{
+			return Lines(Ask("ALERTS", itemId ?? "", occurredOnly ? "1" : "0")).Select(Alert.Parse).Where(a => a != null).ToArray();
+		}
+		#endregion
+	}
+
+	/// <summary>A live query "select f1,f2 from cluster".</summary>
+	public class Cluster
+	{
+		public bool Enabled { get; set; }
+
+		/// <summary>The control its updates go to.</summary>
+		public IClusterUser Owner { get; set; }
+
+		public void SetBounds(int fromRow, int toRow, int fromCol, int toCol)
+		{
+			throw new NotImplementedException();
+		}
+	}
+
+	public class ClusterCellUpdate
+	{
+		public int RowIndex;
+		public int ColumnIndex;
+		public object Value;
+		public Item Item;
+		public Field Field;
+	}
+
+	public class ClusterUpdates
+	{
+		public int RowsCount { get; set; }
+		public IEnumerable<ClusterCellUpdate> Cells { get; set; }
+	}
+
+	/// <summary>An alert: fires when the item's field passes the value (Operator "&gt;" or "&lt;").</summary>
+	public class Alert
+	{
+		public int Id { get; set; }
+		public string TemplateId { get; set; }
+		public string ItemId { get; set; }
+		public string Field { get; set; }
+		public string Operator { get; set; }
+		public double Value { get; set; }
+
+		/// <summary>"id\ttemplate\titem\tfield\top\tvalue"</summary>
+		public static Alert Parse(string line)
+		{
+			string[] f = line.Split('\t');
+			int id;
+			double v;
+			if (f.Length < 6 || !Int32.TryParse(f[0], out id)) return null;
+			Double.TryParse(f[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v);
+			return new Alert { Id = id, TemplateId = f[1], ItemId = f[2], Field = f[3], Operator = f[4], Value = v };
+		}
+
+		public override string ToString()
+		{
+			return String.Join("\t", Id.ToString(), TemplateId, ItemId, Field, Operator, Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+		}
+
+		public bool IsFired()
+		{
+			var client = CoreClient.Instance;
+			Item item = client.GetItem(ItemId);
+			if (item == null) return false;
+			double now;
+			object data = client.GetData(item, client.GetField(Field), null);
+			if (data == null || !Double.TryParse(data.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out now)) return false;
+			return Operator == "<" ? now < Value : now > Value;
+		}
+	}
+
+	/// <summary>Asks the core to send the named file into the folder.</summary>
+	public class FileInfoUser : ICoreClientUser
+	{
+		public FileInfoUser(object owner, string fileName, string folder)
+		{
+			FileName = fileName;
+			Folder = folder;
+		}
+
+		public string FileName { get; private set; }
+		public string Folder { get; private set; }
+
+		public void OnConnected()
+		{
+		}
+
+		public void OnPermissions()
+		{
+		}
+	}
+
+	/// <summary>Tells its users about each file that arrives complete in the folder.</summary>
+	public class CoreFilesWatcher
+	{
+		static readonly CoreFilesWatcher s_Instance = new CoreFilesWatcher();
+		public static CoreFilesWatcher Instance { get { return s_Instance; } }
+		readonly List<ICoreFileNotifyUser> m_Users = new List<ICoreFileNotifyUser>();
+
+		public string Folder { get; private set; }
+		public string Filter { get; private set; }
+
+		public void Initialize(string folder, string filter)
+		{
+			Folder = folder;
+			Filter = filter;
+		}
+
+		public void RegisterNotifyUser(ICoreFileNotifyUser user)
+		{
+			lock (m_Users) m_Users.Add(user);
+		}
+	}
+}
+
+namespace Aoc.Web
+{
+	public enum WebProxyMode { System, None }
+}
+
+namespace Solvelin.Ace.Web
+{
+	using Aoc.Web;
+
+	/// <summary>Client of the sign-in web service.</summary>
+	public class AocDealerHelper
+	{
+		public AocDealerHelper(WebProxyMode proxyMode) { ProxyMode = proxyMode; }
+
+		public WebProxyMode ProxyMode { get; private set; }
+		public string ConnectionError { get; private set; }
+
+		public string GetToken(string iisUrl, string user, string password, string app, string extra, ref Dictionary<string, string> parms)
+		{
+			throw new NotImplementedException();
+		}
+	}
+}

@@ -1,0 +1,508 @@
+// Stand-in for the maker's "Mzi" control framework: the real-time control base, control discovery,
+// the undo list, and the framework's services (messages, pop-ups, alerts, dimmer, tools).
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using AceBase;
+using Aoc;
+using Aoc.Core;
+using Aoc.CoreClient;
+
+namespace AceBase
+{
+	/// <summary>An undoable command of the application.</summary>
+	public abstract class AceCommand
+	{
+		public abstract void Execute();
+		public abstract void Undo();
+	}
+}
+
+namespace Solvelin.Ace.UI
+{
+	public enum MziControlUsage { None = 0, Page = 1, Frame = 2, All = 3 }
+
+	/// <summary>Marks a class as a control users can place in a panel.</summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public class MziControlAttribute : Attribute
+	{
+		public MziControlAttribute(string name, string description, string icon, MziControlUsage usage, string category)
+		{
+			Name = name;
+			Description = description;
+			Icon = icon;
+			Usage = usage;
+			Category = category;
+		}
+
+		public string Name { get; private set; }
+		public string Description { get; private set; }
+		public string Icon { get; private set; }
+		public MziControlUsage Usage { get; private set; }
+		public string Category { get; private set; }
+	}
+
+	/// <summary>A property users set in the properties window.</summary>
+	[AttributeUsage(AttributeTargets.Property)]
+	public class MziPropertyAttribute : Attribute
+	{
+	}
+
+	/// <summary>Shows a control in the properties window by its caption and lists its [MziProperty] properties.</summary>
+	public class MziControlTypeConverter : TypeConverter
+	{
+		public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
+		{
+			return destinationType == typeof(string) || base.CanConvertTo(context, destinationType);
+		}
+
+		public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
+		{
+			var c = value as IMziControl;
+			if (destinationType == typeof(string) && c != null) return c.Caption;
+			return base.ConvertTo(context, culture, value, destinationType);
+		}
+
+		public override bool GetPropertiesSupported(ITypeDescriptorContext context) { return true; }
+
+		public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext context, object value, Attribute[] attributes)
+		{
+			return TypeDescriptor.GetProperties(value, new Attribute[] { new MziPropertyAttribute() });
+		}
+	}
+
+	/// <summary>A control of the layout.</summary>
+	public interface IMziControl : IMziIdentified
+	{
+		string Caption { get; }
+		XmlElement GetXmlElement(XmlDocument doc);
+		object Clone();
+	}
+
+	/// <summary>Base of the real-time controls: a user control fed by a cluster of the core.</summary>
+	public class AceRTControlBase : UserControl, IMziControl, IMziSerializable, IClusterUser
+	{
+		public AceRTControlBase()
+		{
+			Id = MziSerializer.NewId("ctrl");
+		}
+
+		[Saveable] public string Id { get; set; }
+
+		public virtual string Caption { get { return GetType().Name; } }
+
+		/// <summary>True inside a forms designer.</summary>
+		protected bool InDesignMode
+		{
+			get { return LicenseManager.UsageMode == LicenseUsageMode.Designtime || DesignMode; }
+		}
+
+		public CoreClient CoreClient { get { return CoreClient.Instance; } }
+
+		public Cluster Cluster { get; set; }
+
+		public DateTime LastClusterUpdate { get; private set; }
+
+		public virtual void OnClusterUpdate(ClusterUpdates updates)
+		{
+			LastClusterUpdate = DateTime.Now;
+		}
+
+		/// <summary>Called after Cluster was set; the cluster's updates go to this control.</summary>
+		protected virtual void OnClusterChanged()
+		{
+			if (Cluster != null) Cluster.Owner = this;
+		}
+
+		/// <summary>A property changed: the layout needs saving.</summary>
+		protected void OnPropertyChanged()
+		{
+			if (MziGui.Application != null) MziGui.Application.Dirty = true;
+		}
+
+		/// <summary>A new control of the same type with the same [Saveable] properties but its own Id.</summary>
+		public virtual object Clone()
+		{
+			var copy = (AceRTControlBase)Activator.CreateInstance(GetType());
+			foreach (PropertyInfo p in MziSerializer.SaveableProperties(GetType()))
+			{
+				if (p.Name == "Id" || !p.CanWrite || p.GetSetMethod() == null) continue;
+				p.SetValue(copy, p.GetValue(this, null), null);
+			}
+			return copy;
+		}
+
+		public virtual XmlElement GetXmlElement(XmlDocument doc) { return MziSerializer.Save(this, doc); }
+		public virtual void LoadFromElement(XmlElement el) { MziSerializer.Load(this, el); }
+	}
+
+	/// <summary>A registered control type.</summary>
+	public class MziControlDescription
+	{
+		public MziControlDescription(Type type, MziControlAttribute attribute)
+		{
+			Type = type;
+			Attribute = attribute;
+		}
+
+		public Type Type { get; private set; }
+		public MziControlAttribute Attribute { get; private set; }
+		public string Name { get { return Attribute.Name; } }
+		public string FullName { get { return Type.FullName; } }
+
+		/// <summary>A new control of this type, registered with the layout's controls.</summary>
+		public IMziControl CreateControl()
+		{
+			var c = (IMziControl)Activator.CreateInstance(Type);
+			MziSerializer.Register(c);
+			AceControlsManager.Instance.LoadedControls.Add(c);
+			return c;
+		}
+
+		public override string ToString() { return Attribute.Description; }
+	}
+
+	/// <summary>The control types found in the loaded assemblies, and the layout's controls.</summary>
+	public class AceControlsManager
+	{
+		static readonly AceControlsManager s_Instance = new AceControlsManager();
+		public static AceControlsManager Instance { get { return s_Instance; } }
+
+		readonly Dictionary<string, MziControlDescription> m_Descriptions = new Dictionary<string, MziControlDescription>();
+		readonly MziControlCollection m_LoadedControls = new MziControlCollection();
+
+		public MziControlCollection LoadedControls { get { return m_LoadedControls; } }
+
+		public IEnumerable<MziControlDescription> Descriptions { get { return m_Descriptions.Values.OrderBy(d => d.Name); } }
+
+		public void LoadFrom(Assembly a)
+		{
+			if (a == null) return;
+			foreach (Type t in a.GetTypes())
+			{
+				var attr = t.GetCustomAttributes(typeof(MziControlAttribute), false).OfType<MziControlAttribute>().FirstOrDefault();
+				if (attr != null && typeof(IMziControl).IsAssignableFrom(t)) m_Descriptions[t.FullName] = new MziControlDescription(t, attr);
+			}
+		}
+
+		/// <summary>The controls of a dll; a missing file adds nothing.</summary>
+		public void LoadFrom(string dllPath)
+		{
+			string path = AceFile.FindIgnoreCase(dllPath);
+			if (path == null || !File.Exists(path)) return;
+			LoadFrom(Assembly.LoadFrom(path));
+		}
+
+		public MziControlDescription GetMziControlDescription(string typeFullName)
+		{
+			MziControlDescription d;
+			return m_Descriptions.TryGetValue(typeFullName, out d) ? d : null;
+		}
+	}
+
+	/// <summary>The undo list.</summary>
+	public class AceCommandManager
+	{
+		static readonly AceCommandManager s_Instance = new AceCommandManager();
+		public static AceCommandManager Instance { get { return s_Instance; } }
+
+		readonly Stack<AceCommand> m_Undo = new Stack<AceCommand>();
+
+		public int Count { get { return m_Undo.Count; } }
+
+		public void AddToUndoList(AceCommand cmd, bool execute)
+		{
+			if (execute) cmd.Execute();
+			m_Undo.Push(cmd);
+		}
+
+		public void Undo()
+		{
+			if (m_Undo.Count > 0) m_Undo.Pop().Undo();
+		}
+
+		public void Clear() { m_Undo.Clear(); }
+	}
+
+	/// <summary>Adds a zone with one notebook window holding one empty page, and selects it.</summary>
+	public class NewZoneCommand : AceCommand
+	{
+		MziZone m_Zone, m_Previous;
+
+		public override void Execute()
+		{
+			IApplication app = MziGui.Application;
+			m_Previous = app.ZoneCollection.SelectedZone;
+			m_Zone = new MziZone { Caption = "אזור " + (app.ZoneCollection.Count + 1) };
+			var view = new MziNotebookView();
+			m_Zone.WindowViewCollection.Add(view);
+			view.MziNotebook.InternalAddPage(new MziPage { Caption = "דף 1" }, -1);
+			app.ZoneCollection.Add(m_Zone);
+			app.ZoneCollection.SelectedZone = m_Zone;
+			app.Dirty = true;
+		}
+
+		public override void Undo()
+		{
+			IApplication app = MziGui.Application;
+			m_Zone.InternalRemove();
+			app.ZoneCollection.Remove(m_Zone);
+			app.ZoneCollection.SelectedZone = m_Previous;
+		}
+	}
+
+	public enum ItemChooserMode { FrameMode, FindMode, GridChaingMode, SelectMode }
+
+	[MziControl("ItemChooser", "בחירת נייר", "", MziControlUsage.All, "כלים")]
+	public class ItemChooser : AceRTControlBase
+	{
+		public ItemChooserMode CurrentMode { get; set; }
+
+		public void SetFocus()
+		{
+			throw new NotImplementedException();
+		}
+	}
+
+	public enum DetailsWindowType { Details, Snapothot }
+
+	public class DetailsWindow
+	{
+		static readonly DetailsWindow s_Instance = new DetailsWindow();
+		public static DetailsWindow Instance { get { return s_Instance; } }
+
+		/// <summary>The window a details view opens in.</summary>
+		public class DetailsForm : Form
+		{
+		}
+
+		public void Show(Control origin, object item, DetailsWindowType type, bool modal)
+		{
+			throw new NotImplementedException();
+		}
+	}
+
+	/// <summary>Dims the screen behind the exit question.</summary>
+	public static class Dimmer
+	{
+		public static bool Immediate { get; set; }
+		public static Form DimForm { get; private set; }
+
+		public static void Start(object owner, Form target)
+		{
+			Stop();
+			Screen s = target != null && !target.IsDisposed ? Screen.FromControl(target) : Screen.PrimaryScreen;
+			DimForm = new Form
+			{
+				FormBorderStyle = FormBorderStyle.None,
+				StartPosition = FormStartPosition.Manual,
+				Bounds = s.Bounds,
+				BackColor = Color.Black,
+				Opacity = Immediate ? 0.5 : 0.3,
+				ShowInTaskbar = false,
+				TopMost = true
+			};
+			DimForm.Show();
+		}
+
+		public static void Stop()
+		{
+			if (DimForm == null) return;
+			DimForm.Close();
+			DimForm = null;
+		}
+	}
+
+	public enum AceMessagesManagerState { Unknown, Connected, Disconnected, LogOff }
+
+	/// <summary>The state of the message service, as the core reports it.</summary>
+	public class AceMessagesManager
+	{
+		static readonly AceMessagesManager s_Instance = new AceMessagesManager();
+		public static AceMessagesManager Instance { get { return s_Instance; } }
+
+		public bool Stopped { get; private set; }
+
+		public AceMessagesManagerState State
+		{
+			get
+			{
+				if (Stopped) return AceMessagesManagerState.LogOff;
+				AceMessagesManagerState s;
+				return Enum.TryParse(CoreClient.Instance.GetStatusValue("msg"), true, out s) ? s : AceMessagesManagerState.Unknown;
+			}
+		}
+
+		public void StopUpdate() { Stopped = true; }
+	}
+
+	/// <summary>Pops up the core's news messages.</summary>
+	public class AcePopupManager
+	{
+		static readonly AcePopupManager s_Instance = new AcePopupManager();
+		public static AcePopupManager Instance { get { return s_Instance; } }
+
+		int m_LastId;
+		DateTime m_Next;
+		bool m_Suspended, m_Aborted;
+
+		public List<string> Shown { get; private set; }
+
+		public void Initialize()
+		{
+			Shown = new List<string>();
+			m_LastId = 0;
+			m_Next = DateTime.MinValue;
+		}
+
+		public void SuspendUpdates() { m_Suspended = true; }
+		public void ResumeUpdates() { m_Suspended = false; }
+		public void AbortUpdate() { m_Aborted = true; }
+
+		/// <summary>Asks the core for new messages (at most every 5 s) and shows each.</summary>
+		public void PopupMessage()
+		{
+			if (m_Suspended || m_Aborted || Shown == null || DateTime.Now < m_Next) return;
+			m_Next = DateTime.Now.AddSeconds(5);
+			foreach (var news in CoreClient.Instance.GetNews(ref m_LastId))
+			{
+				Shown.Add(news);
+				ShowPopup(news);
+			}
+		}
+
+		static void ShowPopup(string text)
+		{
+			var area = Screen.PrimaryScreen.WorkingArea;
+			var f = new Form
+			{
+				FormBorderStyle = FormBorderStyle.FixedToolWindow,
+				StartPosition = FormStartPosition.Manual,
+				Text = "הודעה",
+				Size = new Size(300, 120),
+				ShowInTaskbar = false,
+				TopMost = true,
+				RightToLeft = RightToLeft.Yes,
+				RightToLeftLayout = true
+			};
+			f.Location = new Point(area.Right - f.Width - 10, area.Bottom - f.Height - 10);
+			f.Controls.Add(new Label { Text = text, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter });
+			var close = new Timer { Interval = 8000 };
+			close.Tick += (s, e) => { close.Dispose(); f.Close(); };
+			close.Start();
+			f.Show();
+		}
+	}
+
+	/// <summary>The alerts: checked against the core's values; those that fire are recorded.</summary>
+	public class AlertActionPerformer
+	{
+		static readonly AlertActionPerformer s_Instance = new AlertActionPerformer();
+		public static AlertActionPerformer Instance { get { return s_Instance; } }
+
+		Timer m_Timer;
+		readonly List<Alert> m_Occurred = new List<Alert>();
+
+		public IList<Alert> Occurred { get { return m_Occurred; } }
+
+		/// <summary>Checks the alerts after <paramref name="delayMs"/>, then every 10 seconds.</summary>
+		public void Start(int delayMs)
+		{
+			Cleanup();
+			m_Timer = new Timer { Interval = Math.Max(delayMs, 1) };
+			m_Timer.Tick += (s, e) =>
+			{
+				m_Timer.Interval = 10000;
+				CheckAlerts();
+			};
+			m_Timer.Start();
+		}
+
+		public void CheckAlerts()
+		{
+			try
+			{
+				foreach (Alert a in CoreClient.Instance.GetAlerts("", false))
+				{
+					if (a.IsFired() && !m_Occurred.Any(o => o.Id == a.Id)) m_Occurred.Add(a);
+				}
+			}
+			catch (Exception e)
+			{
+				Logger.WriteException(e, "Checking alerts");
+			}
+		}
+
+		public void Cleanup()
+		{
+			if (m_Timer == null) return;
+			m_Timer.Dispose();
+			m_Timer = null;
+		}
+
+		public void OpenStatusControl()
+		{
+			throw new NotImplementedException();
+		}
+
+		public void OpenEditor(string itemId, int alertId, string templateName)
+		{
+			throw new NotImplementedException();
+		}
+
+		public void OpenOccurredLogControl()
+		{
+			throw new NotImplementedException();
+		}
+	}
+
+	/// <summary>Gives the parameter tree's settings to the core client.</summary>
+	public class ParamTreeHelper
+	{
+		static readonly ParamTreeHelper s_Instance = new ParamTreeHelper();
+		public static ParamTreeHelper Instance { get { return s_Instance; } }
+
+		public string Parameters { get; private set; }
+
+		/// <summary>Reads the core's "ParamTree" property (the parameters items can be grouped by).</summary>
+		public void UpdateCoreClientParams()
+		{
+			Parameters = CoreClient.Instance.GetConnectionStatus() == ConnectionStatus.Connected ? CoreClient.Instance.GetCoreProperty("ParamTree") : Parameters;
+		}
+	}
+
+	public class HtmlCtrlBase
+	{
+		public static void ReloadHtmlSource()
+		{
+			throw new NotImplementedException();
+		}
+	}
+
+	public class HtmlClusterBase
+	{
+		public static void ReloadHtmlClusters()
+		{
+			throw new NotImplementedException();
+		}
+	}
+
+	/// <summary>The machine and process, as the object browser shows them.</summary>
+	public class AceEnvironment
+	{
+		static readonly AceEnvironment s_Instance = new AceEnvironment();
+		public static AceEnvironment Instance { get { return s_Instance; } }
+
+		public string MachineName { get { return Environment.MachineName; } }
+		public string UserName { get { return Environment.UserName; } }
+		public string RunDir { get { return AceFile.Instance.RunDir; } }
+		public string UserAppData { get { return AceFile.Instance.UserAppData; } }
+		public long WorkingSet { get { return Environment.WorkingSet; } }
+	}
+}
