@@ -535,30 +535,30 @@ namespace Solvelin.Ace.UI
 			{
 				Text = caption;
 				RightToLeft = RightToLeft.Yes;
-				RightToLeftLayout = true;
+				RightToLeftLayout = false;
 				FormBorderStyle = FormBorderStyle.FixedDialog;
 				StartPosition = FormStartPosition.CenterScreen;
 				MinimizeBox = MaximizeBox = false;
 				ShowInTaskbar = false;
-				AutoSize = true;
-				AutoSizeMode = AutoSizeMode.GrowAndShrink;
-				var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(12) };
-				layout.Controls.Add(new Label { Text = text, AutoSize = true, MaximumSize = new Size(500, 0), Margin = new Padding(0, 0, 0, 12) });
-				var row = new FlowLayoutPanel { AutoSize = true };
+				var label = new Label { Text = text, AutoSize = true, MaximumSize = new Size(460, 0), Location = new Point(12, 12) };
+				Controls.Add(label);
+				Size textSize = label.GetPreferredSize(new Size(460, 0));
 				var results = buttons == AceMessageBoxButtons.Ok ? new[] { AceMessageBoxResult.Ok }
 					: buttons == AceMessageBoxButtons.OkCancel ? new[] { AceMessageBoxResult.Ok, AceMessageBoxResult.Cancel }
 					: buttons == AceMessageBoxButtons.YesNo ? new[] { AceMessageBoxResult.Yes, AceMessageBoxResult.No }
 					: new[] { AceMessageBoxResult.Yes, AceMessageBoxResult.No, AceMessageBoxResult.Cancel };
-				foreach (var r in results)
+				int width = Math.Max(textSize.Width + 24, results.Length * 90 + 24);
+				ClientSize = new Size(width, textSize.Height + 66);
+				label.Location = new Point(width - 12 - textSize.Width, 12);
+				for (int i = 0; i < results.Length; i++)
 				{
-					var b = new Button { Text = ButtonText(r), Tag = r };
+					var r = results[i];
+					var b = new Button { Text = ButtonText(r), Tag = r, Size = new Size(80, 26), Location = new Point(width - 12 - (i + 1) * 90 + 10, textSize.Height + 28) };
 					b.Click += (s, e) => { Result = (AceMessageBoxResult)((Button)s).Tag; Close(); };
-					row.Controls.Add(b);
+					Controls.Add(b);
 					if (r == defaultResult) AcceptButton = b;
 					if (r == AceMessageBoxResult.Cancel || results.Length == 1) CancelButton = b;
 				}
-				layout.Controls.Add(row);
-				Controls.Add(layout);
 				Result = results.Contains(AceMessageBoxResult.Cancel) ? AceMessageBoxResult.Cancel : results.Last();
 			}
 
