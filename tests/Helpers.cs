@@ -18,6 +18,7 @@ namespace Ace.Tests
 	{
 		static Thread s_Thread;
 		static Form s_Host;
+		static int s_Posted;
 		static readonly System.Collections.Generic.List<Func<Form, bool>> s_Answers = new System.Collections.Generic.List<Func<Form, bool>>();
 
 		static void Ensure()
@@ -28,26 +29,44 @@ namespace Ace.Tests
 			{
 				s_Host = new Form();
 				IntPtr h = s_Host.Handle;
-				var timer = new System.Windows.Forms.Timer { Interval = 100 };
-				timer.Tick += (s, e) => AnswerDialogs();
-				timer.Start();
 				ready.Set();
-				Application.Run();
+				// The program's exit ends the loop; the same thread runs the next one.
+				while (true) Application.Run();
 			});
+			// Posted messages reach the UI thread's innermost loop, also inside a dialog a handler opened.
+			var poster = new Thread(() =>
+			{
+				Form host = s_Host;
+				while (!host.IsDisposed)
+				{
+					Thread.Sleep(100);
+					if (s_Answers.Count == 0 || Interlocked.Exchange(ref s_Posted, 1) == 1) continue;
+					try
+					{
+						host.BeginInvoke((Action)(() => { s_Posted = 0; AnswerDialogs(); }));
+					}
+					catch (InvalidOperationException)
+					{
+						return;
+					}
+				}
+			}) { IsBackground = true };
 			s_Thread.SetApartmentState(ApartmentState.STA);
 			s_Thread.IsBackground = true;
 			s_Thread.Start();
 			ready.WaitOne();
+			poster.Start();
 		}
 
 		static void AnswerDialogs()
 		{
-			foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-			{
-				if (!f.Visible) continue;
-				var handler = s_Answers.FirstOrDefault(a => a(f));
-				if (handler != null) s_Answers.Remove(handler);
-			}
+			// Only the newest modal dialog can take input.
+			var forms = Application.OpenForms.Cast<Form>().Where(x => x.Visible).ToList();
+			Form f = forms.LastOrDefault(x => x.Modal) ?? forms.LastOrDefault();
+			if (f == null || s_Answers.Count == 0) return;
+			var handler = s_Answers[0];
+			s_Answers.RemoveAt(0);
+			if (!handler(f)) s_Answers.Insert(0, handler);
 		}
 
 		public static void Run(Action a)
@@ -72,7 +91,7 @@ namespace Ace.Tests
 			if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
 		}
 
-		/// <summary>The next dialog that <paramref name="handle"/> accepts (returns true for) is handled by it.</summary>
+		/// <summary>Handlers take the dialogs in turn: each waits until it accepts (returns true for) the newest window.</summary>
 		public static void Answer(Func<Form, bool> handle) { s_Answers.Add(handle); }
 
 		/// <summary>The next message box is answered with <paramref name="result"/>; its text goes to <paramref name="seen"/>.</summary>
@@ -159,7 +178,7 @@ namespace Ace.Tests
 		}
 	}
 
-	/// <summary>A fresh user data folder (ACE_USER_DATA) whose options point the local core at <paramref name="coreUrl"/>.</summary>
+	/// <summary>A fresh user data folder (ACE_USER_DATA) whose options point the local core at <paramref name="coreUrl"/> (none: the server dialog opens at start).</summary>
 	public sealed class TestUser : IDisposable
 	{
 		public TestUser(string coreUrl = null)
@@ -169,9 +188,8 @@ namespace Ace.Tests
 			Environment.SetEnvironmentVariable("ACE_USER_DATA", Folder);
 			Environment.SetEnvironmentVariable("ACE_CORE_URL", coreUrl);
 			AceFile.Reset();
-			if (coreUrl == null) return;
 			var options = AceApplicationOptions.Load();
-			options.LocalCoreUrl = coreUrl;
+			if (coreUrl != null) options.LocalCoreUrl = coreUrl;
 			options.LayoutOptions.SaveOnExit = SaveOnExit.Never;
 			options.SaveOptions();
 		}

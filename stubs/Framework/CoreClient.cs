@@ -374,14 +374,20 @@ namespace Aoc.CoreClient
 			return false;
 		}
 
+		/// <summary>Connects anew with other settings (after DisconnectFromCore).</summary>
 		public bool ReinitConnection(string iisUrl, string coreUrl, string user, string app, string password)
 		{
-			throw new NotImplementedException();
+			m_Disconnected = false;
+			return Initialize(iisUrl, coreUrl, user, password, app, m_Version, m_Interval, DownloadFolder);
 		}
 
+		/// <summary>Moves the connection to the core at <paramref name="url"/>.</summary>
 		public void ChangeCore(string url)
 		{
-			throw new NotImplementedException();
+			string old = CoreUrl;
+			DisconnectFromCore();
+			m_Disconnected = false;
+			if (!Connect(url) && !String.IsNullOrEmpty(old)) Connect(old);
 		}
 
 		public ConnectionStatus GetConnectionStatus() { return m_Status; }
@@ -661,9 +667,41 @@ namespace Solvelin.Ace.Web
 		public WebProxyMode ProxyMode { get; private set; }
 		public string ConnectionError { get; private set; }
 
+		/// <summary>
+		/// Asks the sign-in service "&lt;iisUrl&gt;/token" for a token; its answer's other values (the
+		/// core's address "core") go to <paramref name="parms"/>. Null on a refusal or no answer,
+		/// with the reason in ConnectionError.
+		/// </summary>
 		public string GetToken(string iisUrl, string user, string password, string app, string extra, ref Dictionary<string, string> parms)
 		{
-			throw new NotImplementedException();
+			ConnectionError = null;
+			string url = String.Format("{0}/token?user={1}&password={2}&app={3}&extra={4}", iisUrl.TrimEnd('/'),
+				Uri.EscapeDataString(user ?? ""), Uri.EscapeDataString(password ?? ""), Uri.EscapeDataString(app ?? ""), Uri.EscapeDataString(extra ?? ""));
+			string answer;
+			try
+			{
+				var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url);
+				request.Timeout = 5000;
+				if (ProxyMode == WebProxyMode.None) request.Proxy = null;
+				using (var response = request.GetResponse())
+				using (var reader = new System.IO.StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
+				{
+					answer = reader.ReadToEnd().Trim();
+				}
+			}
+			catch (Exception e)
+			{
+				ConnectionError = e.Message;
+				return null;
+			}
+			if (answer.StartsWith("!error"))
+			{
+				ConnectionError = answer;
+				return null;
+			}
+			var values = Aoc.CoreClient.CoreClient.ParseValues(answer);
+			foreach (var kv in values) parms[kv.Key] = kv.Value;
+			return values.ContainsKey("token") ? values["token"] : null;
 		}
 	}
 }

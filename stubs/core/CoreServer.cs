@@ -89,8 +89,12 @@ namespace AceCore
 
 		public string DataFolder { get; private set; }
 
+		/// <summary>The address this core serves.</summary>
+		public string Url { get; private set; }
+
 		public void Start(string url)
 		{
+			Url = url;
 			m_Listener = new TcpListener(EndPoint(url));
 			m_Listener.Start();
 			new Thread(MoveValues) { IsBackground = true }.Start();
@@ -288,7 +292,23 @@ namespace AceCore
 		/// <summary>The sign-in web service: /token?user=&amp;password=&amp;app= → "token=…\ncore=…" or "!error!…".</summary>
 		string SignIn(string path)
 		{
-			throw new NotImplementedException();
+			var query = new Dictionary<string, string>();
+			int q = path.IndexOf('?');
+			if (q < 0 || !path.Substring(0, q).EndsWith("/token")) return "!error!404!unknown address (404)";
+			foreach (string pair in path.Substring(q + 1).Split('&'))
+			{
+				string[] kv = pair.Split(new[] { '=' }, 2);
+				if (kv.Length == 2) query[Uri.UnescapeDataString(kv[0])] = Uri.UnescapeDataString(kv[1].Replace('+', ' '));
+			}
+			string user;
+			query.TryGetValue("user", out user);
+			XElement u = User(user ?? "");
+			if (u == null) return "!error!USR!no such user";
+			string password;
+			query.TryGetValue("password", out password);
+			if ((string)u.Attribute("Password") != password) return "!error!PWD!bad user/password";
+			if ((string)u.Attribute("Approved") == "false") return "!error!!rol!user is not approved";
+			return "token=" + Guid.NewGuid().ToString("N") + "\ncore=" + Url;
 		}
 	}
 }
