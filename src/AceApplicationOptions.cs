@@ -15,6 +15,7 @@ namespace Solvelin.Ace.UI
 		public const string OptionsFileName = "AceOptions.xml";
 
 		string m_UserId = "", m_Password = "", m_IISUrl = "", m_LocalCoreUrl = "", m_RemoteCoreUrl = "", m_OldAppType = "", m_HelpUrl = "";
+		string m_MailServer = "", m_MailFrom = "ace@localhost";
 		bool m_RemoteCoreOnly, m_IsInternetCore, m_ShowLoader, m_HookKeys, m_ExcelAddinAutoRegister, m_ProvidentFunds, m_LazyLoading;
 		int m_TokenDuration = 60, m_LocalDataUpdateInterval = 500, m_RemoteDataUpdateInterval = 1000, m_InternetDataUpdateInterval = 2000;
 		WebProxyMode m_WebProxyMode;
@@ -60,6 +61,9 @@ namespace Solvelin.Ace.UI
 		public bool ProvidentFunds { get { return m_ProvidentFunds; } set { SetValue(ref m_ProvidentFunds, value); } }
 		public string HelpUrl { get { return m_HelpUrl; } set { SetValue(ref m_HelpUrl, value ?? ""); } }
 		public bool LazyLoading { get { return m_LazyLoading; } set { SetValue(ref m_LazyLoading, value); } }
+		/// <summary>"host:port" of the mail server SendLayout sends through.</summary>
+		public string MailServer { get { return m_MailServer; } set { SetValue(ref m_MailServer, value ?? ""); } }
+		public string MailFrom { get { return m_MailFrom; } set { SetValue(ref m_MailFrom, value ?? ""); } }
 
 		public LayoutOptions LayoutOptions { get; private set; }
 		public SpreadOptions SpreadOptions { get; private set; }

@@ -72,11 +72,23 @@ namespace Solvelin.Ace.UI
 			foreach (MziNotebookView v in WindowViewCollection) v.HideWindow();
 		}
 
-		/// <summary>Closes the zone's windows before it is removed.</summary>
+		/// <summary>Closes the zone's windows before it is removed; its notebooks and their pages leave the application.</summary>
 		public void InternalRemove()
 		{
 			Visible = false;
-			foreach (MziNotebookView v in WindowViewCollection) v.CloseWindow();
+			IApplication app = MziGui.Application;
+			foreach (MziNotebookView v in WindowViewCollection)
+			{
+				v.CloseWindow();
+				if (app == null) continue;
+				app.WindowCollection.Remove(v.MziNotebook);
+				foreach (MziPageView pv in v.MziNotebook.PageViewCollection)
+				{
+					if (pv.MziPage == null) continue;
+					pv.MziPage.CloseFrames();
+					app.PageCollection.Remove(pv.MziPage);
+				}
+			}
 		}
 
 		/// <summary>
@@ -395,6 +407,26 @@ namespace Solvelin.Ace.UI
 
 		public static MziPage GetPage(MziMesh mesh) { return mesh == null ? null : mesh.Page; }
 
+		/// <summary>The page's frame windows float over its window while the page shows.</summary>
+		protected override void OnVisibleChanged(EventArgs e)
+		{
+			base.OnVisibleChanged(e);
+			Form owner = FindForm();
+			foreach (MziFrameWin f in m_Mesh.AceFrameWinCollection)
+			{
+				if (Visible && owner != null && owner.Visible)
+				{
+					if (!f.Visible) f.Show(owner);
+				}
+				else f.Hide();
+			}
+		}
+
+		internal void CloseFrames()
+		{
+			foreach (MziFrameWin f in m_Mesh.AceFrameWinCollection) f.Hide();
+		}
+
 		public IMziControl OpenTool(MziControlDescription description)
 		{
 			throw new NotImplementedException();
@@ -555,11 +587,13 @@ namespace Solvelin.Ace.UI
 			return parts.Select(d => d / sum).ToArray();
 		}
 
+		/// <summary>The panels' current sizes become the ratios (a page never laid out keeps the loaded ones).</summary>
 		void SaveRatios()
 		{
 			if (m_Single != null || MziPanelCollection.Count == 0) return;
 			bool horizontal = Orientation == Orientation.Horizontal;
-			Ratios = String.Join(";", MziPanelCollection.Select(p => (horizontal ? p.Height : p.Width).ToString(System.Globalization.CultureInfo.InvariantCulture)));
+			int[] sizes = MziPanelCollection.Select(p => horizontal ? p.Height : p.Width).ToArray();
+			if (sizes.All(x => x > 0)) Ratios = String.Join(";", sizes);
 		}
 
 		/// <summary>Horizontal: panels one above the other; Vertical: side by side.</summary>
@@ -875,14 +909,16 @@ namespace Solvelin.Ace.UI
 			}
 		}
 
-		/// <summary>Releases the controls that no page of the application shows.</summary>
+		/// <summary>Releases the controls that no page of the application's notebooks shows.</summary>
 		public void CleanOrphans()
 		{
 			var used = new HashSet<string>();
 			var doc = new XmlDocument();
 			if (MziGui.Application != null)
 			{
-				foreach (MziPage p in MziGui.Application.PageCollection) SetRequiredControlsFromPage(p.GetXmlElement(doc), used);
+				foreach (MziNotebook n in MziGui.Application.WindowCollection)
+					foreach (MziPageView v in n.PageViewCollection)
+						if (v.MziPage != null) SetRequiredControlsFromPage(v.MziPage.GetXmlElement(doc), used);
 			}
 			foreach (IMziControl c in this)
 			{
