@@ -207,6 +207,21 @@ namespace Aoc.CoreClient
 			if (String.IsNullOrEmpty(CoreUrl)) throw new InvalidOperationException("not connected");
 			return Request(CoreUrl, 3000, parts);
 		}
+
+		/// <summary>The core's answer, or null when it cannot be reached.</summary>
+		string TryAsk(params string[] parts)
+		{
+			try
+			{
+				return Ask(parts);
+			}
+			catch (Exception e)
+			{
+				if (!(e is IOException || e is SocketException || e is AggregateException || e is InvalidOperationException)) throw;
+				m_Status = ConnectionStatus.Disconnected;
+				return null;
+			}
+		}
 		#endregion
 
 		#region connection
@@ -455,9 +470,9 @@ namespace Aoc.CoreClient
 		#endregion
 
 		#region properties
-		/// <summary>The core's property; "" when it has none.</summary>
-		public string GetCoreProperty(string name) { return Ask("PROP", name); }
-		public string GetCoreUserProperty(string name) { return Ask("USERPROP", m_User, name); }
+		/// <summary>The core's property; "" when it has none, "!error…" when the core cannot be reached.</summary>
+		public string GetCoreProperty(string name) { return TryAsk("PROP", name) ?? "!error!no connection to the core"; }
+		public string GetCoreUserProperty(string name) { return TryAsk("USERPROP", m_User, name) ?? "!error!no connection to the core"; }
 
 		public string GetCorePath(string prop)
 		{
@@ -496,7 +511,7 @@ namespace Aoc.CoreClient
 
 		readonly Dictionary<string, Item> m_Items = new Dictionary<string, Item>(StringComparer.OrdinalIgnoreCase);
 
-		/// <summary>The item by symbol; null when the core has none.</summary>
+		/// <summary>The item by symbol; null when the core has none or cannot be reached.</summary>
 		public Item GetItem(string name)
 		{
 			if (String.IsNullOrEmpty(name)) return null;
@@ -505,7 +520,9 @@ namespace Aoc.CoreClient
 				Item known;
 				if (m_Items.TryGetValue(name, out known)) return known;
 			}
-			string[] f = Ask("ITEM", name).Split('\t');
+			string reply = TryAsk("ITEM", name);
+			if (reply == null) return null;
+			string[] f = reply.Split('\t');
 			if (f.Length < 2 || f[0] == "") return null;
 			var item = new Item(f[0], f[1]);
 			lock (m_Lock)
@@ -523,12 +540,12 @@ namespace Aoc.CoreClient
 			return new Field(name);
 		}
 
-		/// <summary>The item's value of the field; null when it has none.</summary>
+		/// <summary>The item's value of the field; null when it has none or the core cannot be reached.</summary>
 		public object GetData(Item item, Field field, object extra)
 		{
 			if (item == null || field == null) return null;
-			string reply = Ask("DATA", item.Symbol, field.Name);
-			return reply.StartsWith("!") ? null : reply;
+			string reply = TryAsk("DATA", item.Symbol, field.Name);
+			return reply == null || reply.StartsWith("!") ? null : reply;
 		}
 
 		/// <summary>The core's alerts on the item ("" = all); with <paramref name="occurredOnly"/>, only those that fired.</summary>

@@ -50,6 +50,13 @@ namespace Solvelin.Ace.UI
 			Controls.Add(m_State);
 			Controls.Add(m_Menu);
 			MainMenuStrip = m_Menu;
+			m_Zones.DropDown += (s, e) => FillZones();
+			m_Zones.SelectedIndexChanged += (s, e) =>
+			{
+				var z = m_Zones.SelectedItem as ZoneItem;
+				if (z != null && !m_FillingZones) MziGui.Application.ZoneCollection.SelectedZone = z.Zone;
+			};
+			if (MziGui.Application != null) MziGui.Application.ZoneCollection.PropertyChanged += (s, e) => FillZones();
 			m_Tray.ContextMenuStrip = new ContextMenuStrip();
 			m_Tray.Visible = true;
 			m_Blink.Tick += (s, e) =>
@@ -70,10 +77,37 @@ namespace Solvelin.Ace.UI
 		public string TrayText { get; private set; }
 		public IList<string> TrayIcons { get; private set; }
 
+		/// <summary>The menus, and at the end the zone chooser.</summary>
 		public void SetMenus(IEnumerable<ToolStripItem> items)
 		{
 			m_Menu.Items.Clear();
 			m_Menu.Items.AddRange(items.ToArray());
+			m_Menu.Items.Add(m_Zones);
+			FillZones();
+		}
+
+		readonly ToolStripComboBox m_Zones = new ToolStripComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Alignment = ToolStripItemAlignment.Right, ToolTipText = "אזור" };
+		bool m_FillingZones;
+
+		class ZoneItem
+		{
+			public MziZone Zone;
+			public override string ToString() { return Zone.Caption; }
+		}
+
+		/// <summary>The zones, the selected one shown.</summary>
+		public void FillZones()
+		{
+			if (MziGui.Application == null) return;
+			m_FillingZones = true;
+			MziZoneCollection zones = MziGui.Application.ZoneCollection;
+			m_Zones.Items.Clear();
+			foreach (MziZone z in zones)
+			{
+				int i = m_Zones.Items.Add(new ZoneItem { Zone = z });
+				if (z == zones.SelectedZone) m_Zones.SelectedIndex = i;
+			}
+			m_FillingZones = false;
 		}
 
 		public void SetTrayInfo(string iconName, string text)
@@ -255,10 +289,20 @@ namespace Aoc
 			ApplyStyles(top.DropDown);
 		}
 
+		/// <summary>A condition that cannot be read (no connection) is false.</summary>
 		static bool IsTrue(IApplication app, string condition)
 		{
 			bool negate = condition.StartsWith("!");
-			object v = app.GetProperty(condition.TrimStart('!'));
+			object v;
+			try
+			{
+				v = app.GetProperty(condition.TrimStart('!'));
+			}
+			catch (Exception e)
+			{
+				Logger.WriteException(e, "Menu condition " + condition);
+				return false;
+			}
 			return (v is bool && (bool)v) != negate;
 		}
 
@@ -298,14 +342,15 @@ namespace Aoc
 				MethodInfo m = app.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
 					.Where(x => x.Name == cmd && !x.IsSpecialName)
 					.OrderByDescending(x => x.GetParameters().Length == args.Length)
-					.FirstOrDefault(x => x.GetParameters().Length == args.Length || x.GetParameters().Length == 1 && args.Length > 1);
+					.FirstOrDefault(x => x.GetParameters().Length == args.Length || x.GetParameters().Length == 1);
 				if (m == null)
 				{
 					app.MenuCommand(sender, cmd, parm);
 					return;
 				}
+				// A one-parameter method takes the whole parameter ("" when there is none).
 				ParameterInfo[] ps = m.GetParameters();
-				if (ps.Length == 1 && args.Length > 1) args = new[] { parm };
+				if (ps.Length == 1 && args.Length != 1) args = new[] { parm ?? "" };
 				m.Invoke(app, ps.Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
 			}
 			catch (Exception e)

@@ -359,6 +359,7 @@ namespace Solvelin.Ace.UI
 			Shown = new List<string>();
 			m_LastId = 0;
 			m_Next = DateTime.MinValue;
+			m_Suspended = m_Aborted = false;
 		}
 
 		public void SuspendUpdates() { m_Suspended = true; }
@@ -370,7 +371,17 @@ namespace Solvelin.Ace.UI
 		{
 			if (m_Suspended || m_Aborted || Shown == null || DateTime.Now < m_Next) return;
 			m_Next = DateTime.Now.AddSeconds(5);
-			foreach (var news in CoreClient.Instance.GetNews(ref m_LastId))
+			List<string> messages;
+			try
+			{
+				messages = CoreClient.Instance.GetNews(ref m_LastId);
+			}
+			catch (Exception e)
+			{
+				Logger.WriteException(e, "News messages");
+				return;
+			}
+			foreach (var news in messages)
 			{
 				Shown.Add(news);
 				ShowPopup(news);
