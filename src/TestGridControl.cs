@@ -117,9 +117,7 @@ namespace Solvelin.Ace.UI
                 c.HeaderText = f;
 
                 c.ReadOnly =            true;
-                // The column is not in the grid yet here, so its Index is -1 and this always sets
-                // Frozen to true.
-                c.Frozen = c.Index < 3;
+                c.Frozen = i < 3;
                 m_Grid.Columns.Add(c);
             }
             {

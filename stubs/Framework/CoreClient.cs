@@ -232,6 +232,7 @@ namespace Aoc.CoreClient
 			DownloadFolder = downloadFolder;
 			IISUrl = iisUrl ?? "";
 			m_LastError = null;
+			DisconnectedOnExit = false;
 			if (!String.IsNullOrEmpty(IISUrl))
 			{
 				var dealer = new Solvelin.Ace.Web.AocDealerHelper(WebProxyMode);
@@ -284,7 +285,7 @@ namespace Aoc.CoreClient
 			CoreUrl = coreUrl;
 			m_Status = ConnectionStatus.Connected;
 			PollStatus();
-			if (m_StatusThread == null)
+			if (m_StatusThread == null || !m_StatusThread.IsAlive)
 			{
 				m_StatusThread = new Thread(StatusLoop) { IsBackground = true, Name = "CoreClientStatus" };
 				m_StatusThread.Start();
@@ -496,17 +497,59 @@ namespace Aoc.CoreClient
 		#endregion
 
 		#region data
+		/// <summary>Updates handed to controls, full refreshes asked, clusters enabled.</summary>
 		public int ClusterUpdCount { get; private set; }
 		public int ClusterRefreshCount { get; private set; }
 		public int ActiveClustersCount { get; private set; }
 
+		/// <summary>Every cluster sends all its cells again.</summary>
 		public void RefreshAllClusters()
 		{
+			lock (m_Lock)
+			{
+				foreach (Cluster c in m_Clusters) c.Reset();
+			}
+			ClusterRefreshCount++;
 		}
 
+		readonly List<Cluster> m_Clusters = new List<Cluster>();
+		Thread m_ClusterThread;
+
+		/// <summary>
+		/// A live query "select f1,f2 from cluster"; once Enabled, the rows SetBounds asks for go to
+		/// the owner's OnClusterUpdate, then again each cell whose value changes.
+		/// </summary>
 		public Cluster CreateCluster(string query, object owner)
 		{
-			throw new NotImplementedException();
+			var cluster = new Cluster(query) { Owner = owner as IClusterUser };
+			lock (m_Lock) m_Clusters.Add(cluster);
+			if (m_ClusterThread == null || !m_ClusterThread.IsAlive)
+			{
+				m_ClusterThread = new Thread(ClusterLoop) { IsBackground = true, Name = "CoreClientClusters" };
+				m_ClusterThread.Start();
+			}
+			return cluster;
+		}
+
+		void ClusterLoop()
+		{
+			while (!DisconnectedOnExit)
+			{
+				Thread.Sleep(m_Interval);
+				List<Cluster> active;
+				lock (m_Lock)
+				{
+					m_Clusters.RemoveAll(c => c.IsDead);
+					active = m_Clusters.Where(c => c.Enabled && c.Owner != null).ToList();
+				}
+				ActiveClustersCount = active.Count;
+				foreach (Cluster c in active)
+				{
+					string reply = TryAsk("CLUSTER", c.Name, String.Join(",", c.Fields), c.FromRow.ToString(), c.ToRow.ToString());
+					if (reply == null) break;
+					if (c.Refresh(reply)) ClusterUpdCount++;
+				}
+			}
 		}
 
 		readonly Dictionary<string, Item> m_Items = new Dictionary<string, Item>(StringComparer.OrdinalIgnoreCase);
@@ -556,17 +599,117 @@ namespace Aoc.CoreClient
 		#endregion
 	}
 
-	/// <summary>A live query "select f1,f2 from cluster".</summary>
+	/// <summary>A live query "select f1,f2 from cluster" (see CoreClient.CreateCluster).</summary>
 	public class Cluster
 	{
+		readonly Dictionary<string, string> m_Last = new Dictionary<string, string>();
+		readonly Dictionary<string, Item> m_Items = new Dictionary<string, Item>();
+		int m_Rows = -1;
+
+		public Cluster(string query)
+		{
+			var m = System.Text.RegularExpressions.Regex.Match(query, @"^\s*select\s+(.+?)\s+from\s+(\S+)\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+			if (!m.Success) throw new ArgumentException("bad cluster query: " + query);
+			Fields = m.Groups[1].Value.Split(',').Select(f => f.Trim()).ToList();
+			Name = m.Groups[2].Value;
+			FromRow = 1;
+		}
+
+		public string Name { get; private set; }
+		public IList<string> Fields { get; private set; }
 		public bool Enabled { get; set; }
+		public int FromRow { get; private set; }
+		public int ToRow { get; private set; }
 
 		/// <summary>The control its updates go to.</summary>
 		public IClusterUser Owner { get; set; }
 
+		internal bool IsDead { get { var c = Owner as System.Windows.Forms.Control; return c != null && c.IsDisposed; } }
+
+		/// <summary>Rows are 1-based (row 0 is the system row); columns 0, 0 mean all.</summary>
 		public void SetBounds(int fromRow, int toRow, int fromCol, int toCol)
 		{
-			throw new NotImplementedException();
+			FromRow = Math.Max(1, fromRow);
+			ToRow = Math.Max(FromRow, toRow);
+		}
+
+		internal void Reset()
+		{
+			lock (m_Last) m_Last.Clear();
+		}
+
+		/// <summary>
+		/// Reads the core's answer ("rows=N", then "r\tH\theader" or "r\tI\tsymbol\tname\tvalues…")
+		/// and hands the owner the cells that changed; false when nothing did.
+		/// </summary>
+		internal bool Refresh(string reply)
+		{
+			string[] lines = reply.Split('\n');
+			int rows;
+			if (lines.Length == 0 || !lines[0].StartsWith("rows=") || !Int32.TryParse(lines[0].Substring(5), out rows)) return false;
+			var cells = new List<ClusterCellUpdate>();
+			lock (m_Last)
+			{
+				foreach (string line in lines.Skip(1))
+				{
+					string[] f = line.TrimEnd('\r').Split('\t');
+					int r;
+					if (f.Length < 3 || !Int32.TryParse(f[0], out r)) continue;
+					Item item = RowItem(f);
+					Changed(cells, r, 0, f[1] + f[2], item, null, null);
+					for (int c = 1; f[1] == "I" && c <= Fields.Count && c + 3 < f.Length; c++)
+					{
+						Changed(cells, r, c, f[c + 3], item, new Field(Fields[c - 1]), Typed(f[c + 3]));
+					}
+				}
+			}
+			if (cells.Count == 0 && rows == m_Rows) return false;
+			m_Rows = rows;
+			var updates = new ClusterUpdates { RowsCount = rows, Cells = cells };
+			var control = Owner as System.Windows.Forms.Control;
+			if (control == null)
+			{
+				Owner.OnClusterUpdate(updates);
+				return true;
+			}
+			if (!control.IsHandleCreated || control.IsDisposed)
+			{
+				Reset();
+				return false;
+			}
+			control.BeginInvoke((Action)(() => { if (!control.IsDisposed) Owner.OnClusterUpdate(updates); }));
+			return true;
+		}
+
+		Item RowItem(string[] f)
+		{
+			string key = f[1] + f[2];
+			Item item;
+			if (!m_Items.TryGetValue(key, out item))
+			{
+				item = f[1] == "H" ? new ItemHeader(f[2]) : new Item(f[2], f.Length > 3 ? f[3] : f[2]);
+				m_Items[key] = item;
+			}
+			return item;
+		}
+
+		void Changed(List<ClusterCellUpdate> cells, int r, int c, string text, Item item, Field field, object value)
+		{
+			string key = r + "," + c, old;
+			if (m_Last.TryGetValue(key, out old) && old == text) return;
+			m_Last[key] = text;
+			cells.Add(new ClusterCellUpdate { RowIndex = r, ColumnIndex = c, Item = item, Field = field, Value = c == 0 ? item : value });
+		}
+
+		/// <summary>Numbers as double, ISO times as DateTime, the rest as text; "" is no value.</summary>
+		static object Typed(string text)
+		{
+			double d;
+			DateTime t;
+			if (text == "") return null;
+			if (Double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d)) return d;
+			if (text.Length > 18 && DateTime.TryParse(text, null, System.Globalization.DateTimeStyles.RoundtripKind, out t)) return t;
+			return text;
 		}
 	}
 

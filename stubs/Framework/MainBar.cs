@@ -1,6 +1,7 @@
 // Stand-in for the maker's main bar, menu framework, object browser and About box.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -165,8 +166,10 @@ namespace Solvelin.Ace.UI
 
 		public object Target { get { return m_Grid.SelectedObject; } }
 
+		/// <summary>A control shows its [MziProperty] properties only.</summary>
 		public void Navigate(object target)
 		{
+			m_Grid.BrowsableAttributes = new AttributeCollection(target is IMziControl ? (Attribute)new MziPropertyAttribute() : BrowsableAttribute.Yes);
 			m_Grid.SelectedObject = target;
 		}
 

@@ -624,7 +624,42 @@ namespace Solvelin.Ace.UI
 		{
 			PanelId = MziSerializer.NewId("panel");
 			BorderStyle = BorderStyle.FixedSingle;
+			ContextMenuStrip = new ContextMenuStrip { RightToLeft = RightToLeft.Yes };
+			ContextMenuStrip.Opening += (s, e) => FillMenu();
 			ShowContent();
+		}
+
+		/// <summary>The panel's menu: every registered control to place here, and the shown control's properties.</summary>
+		void FillMenu()
+		{
+			ContextMenuStrip.Items.Clear();
+			foreach (MziControlDescription d in AceControlsManager.Instance.Descriptions)
+			{
+				MziControlDescription description = d;
+				ContextMenuStrip.Items.Add(description.ToString(), null, (s, e) => PlaceControl(description));
+			}
+			if (MziControl == null) return;
+			ContextMenuStrip.Items.Add(new ToolStripSeparator());
+			ContextMenuStrip.Items.Add("מאפיינים", null, (s, e) => MziGui.Application.ShowPropertiesForObject(MziControl));
+		}
+
+		/// <summary>A new control of that type replaces the panel's content; its properties open.</summary>
+		public IMziControl PlaceControl(MziControlDescription description)
+		{
+			IMziControl old = MziControl;
+			IMziControl c = description.CreateControl();
+			var article = new MziArticle();
+			article.ControlViewCollection.Add(new MziControlView { MziControl = c });
+			Control = article;
+			if (old != null)
+			{
+				AceControlsManager.Instance.LoadedControls.Remove(old);
+				((System.Windows.Forms.Control)old).Dispose();
+			}
+			if (MziGui.Application == null) return c;
+			MziGui.Application.Dirty = true;
+			MziGui.Application.ShowPropertiesForObject(c);
+			return c;
 		}
 
 		[Saveable] public string PanelId { get; set; }
@@ -661,6 +696,7 @@ namespace Solvelin.Ace.UI
 				m_Info.Text = MziGui.SplitterPanelInfoText;
 				view = m_Info;
 			}
+			if (view.ContextMenuStrip == null && !(view is MultiSplitter)) view.ContextMenuStrip = ContextMenuStrip;
 			view.Dock = DockStyle.Fill;
 			Controls.Add(view);
 		}

@@ -224,6 +224,8 @@ namespace AceCore
 					var item = Item(Part(p, 1));
 					return item == null ? "" : (string)item.Attribute("Symbol") + "\t" + (string)item.Attribute("Name");
 				}
+				case "CLUSTER":
+					return Cluster(Part(p, 1), Part(p, 2).Split(','), Part(p, 3), Part(p, 4));
 				case "DATA":
 				{
 					var item = Item(Part(p, 1));
@@ -232,6 +234,32 @@ namespace AceCore
 				default:
 					return "!error!unknown request " + p[0];
 			}
+		}
+
+		/// <summary>"rows=N", then for each asked row "r\tH\theader" or "r\tI\tsymbol\tname\tvalue of each field".</summary>
+		string Cluster(string name, string[] fields, string fromText, string toText)
+		{
+			var cluster = Section("Clusters", "Cluster").FirstOrDefault(c => String.Equals((string)c.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
+			if (cluster == null) return "!error!no cluster " + name;
+			var rows = cluster.Elements().ToList();
+			int from, to;
+			if (!Int32.TryParse(fromText, out from) || from < 1) from = 1;
+			if (!Int32.TryParse(toText, out to) || to > rows.Count) to = rows.Count;
+			var sb = new StringBuilder("rows=" + rows.Count);
+			for (int r = from; r <= to; r++)
+			{
+				XElement row = rows[r - 1];
+				sb.Append('\n').Append(r).Append('\t');
+				if (row.Name == "Header")
+				{
+					sb.Append("H\t").Append((string)row.Attribute("Text"));
+					continue;
+				}
+				XElement item = Item((string)row.Attribute("Item"));
+				sb.Append("I\t").Append((string)row.Attribute("Item")).Append('\t').Append(item == null ? "" : (string)item.Attribute("Name"));
+				foreach (string f in fields) sb.Append('\t').Append(item == null ? "" : Value(item, f) ?? "");
+			}
+			return sb.ToString();
 		}
 
 		XElement Item(string symbol)
