@@ -286,7 +286,11 @@ namespace Solvelin.Ace.UI
 		{
 			var pages = MziGui.Application == null ? null : MziGui.Application.PageCollection;
 			if (pages != null && pages.IndexOf(page) < 0) pages.Add(page);
-			PageViewCollection.Insert(index, new MziPageView { MziPage = page });
+			var view = new MziPageView { MziPage = page };
+			PageViewCollection.Insert(index, view);
+			view.TabPage.Bounds = DisplayRectangle;
+			view.TabPage.PerformLayout();
+			MziPage.LastAdded = page;
 		}
 
 		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
@@ -407,6 +411,9 @@ namespace Solvelin.Ace.UI
 
 		public static MziPage GetPage(MziMesh mesh) { return mesh == null ? null : mesh.Page; }
 
+		/// <summary>The page a notebook took last (where templates opened without a page go).</summary>
+		public static MziPage LastAdded { get; internal set; }
+
 		/// <summary>The page's frame windows float over its window while the page shows.</summary>
 		protected override void OnVisibleChanged(EventArgs e)
 		{
@@ -470,14 +477,37 @@ namespace Solvelin.Ace.UI
 		/// <summary>The first panel of the mesh.</summary>
 		public MziSplitterPanel SplitterPanel { get { return m_Root.Panels().FirstOrDefault(); } }
 
+		/// <summary>The panel at a point of the page (page coordinates); null if none.</summary>
 		public MziSplitterPanel MziSplitterPanelAtPoint(Point p)
 		{
-			throw new NotImplementedException();
+			if (Page == null) return null;
+			Page.PerformLayout();
+			return m_Root.Panels().FirstOrDefault(panel => BoundsInPage(panel).Contains(p));
 		}
 
-		public void OpenNewFrameWindow()
+		Rectangle BoundsInPage(System.Windows.Forms.Control c)
 		{
-			throw new NotImplementedException();
+			var r = new Rectangle(Point.Empty, c.Size);
+			for (System.Windows.Forms.Control x = c; x != null && x != Page; x = x.Parent) r.Offset(x.Location);
+			return r;
+		}
+
+		/// <summary>A new floating frame window with an empty panel, over the page's window.</summary>
+		public MziFrameWin OpenNewFrameWindow() { return OpenFrame(new MziSplitterPanel(), Rectangle.Empty); }
+
+		/// <summary>A frame window of this mesh at <paramref name="bounds"/> (page coordinates; empty: centred on the page).</summary>
+		internal MziFrameWin OpenFrame(MziSplitterPanel panel, Rectangle bounds)
+		{
+			var frame = new MziFrameWin { MziSplitterPanel = panel };
+			Point origin = Page != null && Page.IsHandleCreated ? Page.PointToScreen(Point.Empty) : Point.Empty;
+			if (bounds.IsEmpty && Page != null) bounds = new Rectangle(Page.Width / 4, Page.Height / 4, Math.Max(Page.Width / 2, 200), Math.Max(Page.Height / 2, 150));
+			bounds.Offset(origin);
+			frame.FrameBounds = bounds;
+			AceFrameWinCollection.Add(frame);
+			Form owner = Page == null ? null : Page.FindForm();
+			if (owner != null && owner.Visible) frame.Show(owner);
+			if (MziGui.Application != null) MziGui.Application.Dirty = true;
+			return frame;
 		}
 	}
 
@@ -704,19 +734,50 @@ namespace Solvelin.Ace.UI
 		public XmlElement GetXmlElement(XmlDocument doc) { return MziSerializer.Save(this, doc); }
 		public void LoadFromElement(XmlElement el) { MziSerializer.Load(this, el); }
 
+		/// <summary>
+		/// Opens the template's control in a new frame window of the page given (else of the page added
+		/// last) at <paramref name="bounds"/> (page coordinates).
+		/// </summary>
 		public static void OpenNewTemplate(object owner, MziObjectTemplate template, object page, object mesh, bool floating, Rectangle bounds)
 		{
-			throw new NotImplementedException();
+			MziPage target = page as MziPage ?? MziPage.LastAdded;
+			MziMesh m = mesh as MziMesh ?? (target == null ? null : target.MziMesh);
+			if (m == null) return;
+			var panel = new MziSplitterPanel();
+			panel.AddNewControlFromTemplate(template);
+			m.OpenFrame(panel, bounds);
 		}
 
+		/// <summary>
+		/// Splits the panel at a point of its own: its content stays in the first part (above, or to the
+		/// left), the second part is a new empty panel.
+		/// </summary>
 		public void SplitAtPoint(Point p, Orientation o)
 		{
-			throw new NotImplementedException();
+			bool horizontal = o == Orientation.Horizontal;
+			int at = horizontal ? p.Y : p.X, size = horizontal ? Height : Width;
+			if (at <= 0 || at >= size) return;
+			var first = new MziSplitterPanel { Control = m_Content };
+			var split = new MultiSplitter { Orientation = o, Ratios = at + ";" + (size - at) };
+			split.MziPanelCollection.Add(first);
+			split.MziPanelCollection.Add(new MziSplitterPanel());
+			split.Rebuild();
+			Control = split;
+			PerformLayout();
+			split.PerformLayout();
+			if (MziGui.Application != null) MziGui.Application.Dirty = true;
 		}
 
+		/// <summary>The template's control shows in the panel; a null template leaves it as it is.</summary>
 		public void AddNewControlFromTemplate(MziObjectTemplate template)
 		{
-			throw new NotImplementedException();
+			var c = template == null ? null : template.CreateObject() as IMziControl;
+			if (c == null) return;
+			MziSerializer.Register(c);
+			AceControlsManager.Instance.LoadedControls.Add(c);
+			var article = new MziArticle();
+			article.ControlViewCollection.Add(new MziControlView { MziControl = c });
+			Control = article;
 		}
 	}
 
