@@ -59,9 +59,16 @@ namespace Solvelin.Ace.UI
 			return Path.IsPathRooted(folder) ? folder : Path.Combine(AceFile.Instance.UserAppData, folder);
 		}
 
+		/// <summary>The options dialog on the current options; OK keeps what it set in the options file.</summary>
 		public void OpenAutoSaveOptionsDialog()
 		{
-			throw new NotImplementedException();
+			using (var dlg = new AutoSaveOptConf { Options = m_Options })
+			{
+				if (dlg.ShowDialog() != DialogResult.OK) return;
+				m_Options = dlg.Options;
+				var options = AceBase.ApplicationOptions;
+				if (options != null) options.SaveOptions();
+			}
 		}
 
 		static AutoSaveDay DayFlag(DayOfWeek d) { return (AutoSaveDay)(1 << (int)d); }
@@ -111,8 +118,8 @@ namespace Solvelin.Ace.UI
 				string file = Path.Combine(folder, name + (xlsx ? ".xlsx" : ".csv"));
 				try
 				{
-					if (xlsx) throw new NotImplementedException();
-					File.WriteAllText(file, ToCsv(grid), Encoding.UTF8);
+					if (xlsx) MiniExcelLibs.MiniExcel.SaveAs(file, Rows(grid), overwriteFile: true);
+					else File.WriteAllText(file, ToCsv(grid), Encoding.UTF8);
 					Logger.WriteInfo("AutoSave: {0}", file);
 				}
 				catch (Exception e)
@@ -142,6 +149,21 @@ namespace Solvelin.Ace.UI
 		{
 			object v = grid.Rows[row].Cells[col.Index].FormattedValue;
 			return v == null ? "" : v.ToString();
+		}
+
+		/// <summary>The visible rows, each a column header → shown value map (the sheet's first row is the headers).</summary>
+		static List<Dictionary<string, object>> Rows(DataGridView grid)
+		{
+			var cols = Columns(grid);
+			var rows = new List<Dictionary<string, object>>();
+			for (int r = 0; r < grid.RowCount; r++)
+			{
+				if (!grid.Rows[r].Visible) continue;
+				var row = new Dictionary<string, object>();
+				foreach (DataGridViewColumn col in cols) row[col.HeaderText] = Cell(grid, r, col);
+				rows.Add(row);
+			}
+			return rows;
 		}
 
 		static string ToCsv(DataGridView grid)

@@ -171,7 +171,7 @@ namespace Solvelin.Ace.UI
 
             if (m_ExactTimeRadio.Checked)
             {
-                Options.EndTime = DateTime.MinValue;
+                Options.EndTime = null;
                 Options.StartTime = m_ExactTimePicker.Value;
             }
             else if (m_RangeTimeRadio.Checked)
