@@ -350,10 +350,27 @@ namespace Aoc.CoreClient
 					m_Status = ConnectionStatus.Connected;
 					Request(CoreUrl, 3000, "LOGIN", m_User, m_Password, m_App, m_Version);
 				}
+				PushProviders(Ask("PROVIDERS"));
 			}
 			catch (Exception)
 			{
 				m_Status = ConnectionStatus.Disconnected;
+			}
+		}
+
+		string m_Providers;
+
+		/// <summary>The external providers' status goes to the info users when it changed (or a user is new).</summary>
+		void PushProviders(string xml)
+		{
+			var infoUsers = Users.OfType<Aoc.Core.Notifier.ICoreInfoUser>().ToList();
+			bool changed = xml != m_Providers;
+			m_Providers = xml;
+			foreach (var u in infoUsers)
+			{
+				if (!changed && u.LastValue == xml) continue;
+				u.LastValue = xml;
+				u.ProcessResult(XElement.Parse(xml));
 			}
 		}
 
@@ -475,15 +492,11 @@ namespace Aoc.CoreClient
 		public string GetCoreProperty(string name) { return TryAsk("PROP", name) ?? "!error!no connection to the core"; }
 		public string GetCoreUserProperty(string name) { return TryAsk("USERPROP", m_User, name) ?? "!error!no connection to the core"; }
 
-		public string GetCorePath(string prop)
-		{
-			throw new NotImplementedException();
-		}
+		/// <summary>The core's folder of that name (relative names are under the core's data folder).</summary>
+		public string GetCorePath(string prop) { return TryAsk("PATH", prop) ?? "!error!no connection to the core"; }
 
-		public string GetCorePath(EScope scope)
-		{
-			throw new NotImplementedException();
-		}
+		/// <summary>The core's database folder of the scope.</summary>
+		public string GetCorePath(EScope scope) { return GetCorePath(scope.ToString()); }
 
 		public string GetChatUrl() { return GetCoreProperty("ChatUrl"); }
 		public string GetRssUrl() { return GetCoreProperty("RssUrl"); }

@@ -334,6 +334,7 @@ namespace Solvelin.Ace.UI
 			get
 			{
 				if (Stopped) return AceMessagesManagerState.LogOff;
+				if (CoreClient.Instance.GetConnectionStatus() != ConnectionStatus.Connected) return AceMessagesManagerState.Disconnected;
 				AceMessagesManagerState s;
 				return Enum.TryParse(CoreClient.Instance.GetStatusValue("msg"), true, out s) ? s : AceMessagesManagerState.Unknown;
 			}

@@ -224,6 +224,18 @@ namespace AceCore
 					var item = Item(Part(p, 1));
 					return item == null ? "" : (string)item.Attribute("Symbol") + "\t" + (string)item.Attribute("Name");
 				}
+				case "PATH":
+				{
+					string scope = Part(p, 1);
+					if (scope == "Pre" || scope == "Post") return Path.Combine(DataFolder, "db", scope.ToLowerInvariant());
+					return Path.IsPathRooted(scope) ? scope : Path.Combine(DataFolder, scope);
+				}
+				case "PROVIDERS":
+					lock (m_Lock)
+					{
+						var providers = m_Data.Root.Element("Providers");
+						return providers == null ? "<root />" : new XElement("root", providers.Elements()).ToString(SaveOptions.DisableFormatting);
+					}
 				case "CLUSTER":
 					return Cluster(Part(p, 1), Part(p, 2).Split(','), Part(p, 3), Part(p, 4));
 				case "DATA":
@@ -313,6 +325,9 @@ namespace AceCore
 						item.SetAttributeValue("volume", ((long)Number(item, "volume") + m_Random.Next(1, 500)).ToString());
 						item.SetAttributeValue("updatetime", DateTime.Now.ToString("o"));
 					}
+					var providers = m_Data.Root.Element("Providers");
+					if (providers != null)
+						foreach (var u in providers.Descendants("Updates")) u.SetAttributeValue("Time", DateTime.Now.ToString("HH:mm:ss"));
 				}
 			}
 		}
