@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using Aoc;
 using Aoc.CoreClient;
 
@@ -26,14 +29,29 @@ namespace Solvelin.Ace.UI
 			}
 		}
 
+		/// <summary>The user's options are written before the restart.</summary>
 		public void SaveUserFiles()
 		{
-			throw new NotImplementedException();
+			var options = AceBase.ApplicationOptions;
+			if (options != null) options.SaveOptions();
 		}
 
+		/// <summary>Starts the client again with this one's command line (without -l/-lay when <paramref name="ignoreLay"/>) and <paramref name="cmd"/>, and ends this one.</summary>
 		public void RerunAce(string cmd, bool ignoreLay)
 		{
-			throw new NotImplementedException();
+			var args = Environment.GetCommandLineArgs().Skip(1).ToList();
+			if (ignoreLay)
+			{
+				foreach (string opt in new[] { "-l", "-lay" })
+				{
+					int i = args.IndexOf(opt);
+					if (i >= 0) args.RemoveRange(i, Math.Min(2, args.Count - i));
+				}
+			}
+			string line = String.Join(" ", args.Select(a => a.Contains(" ") ? "\"" + a + "\"" : a)) + (String.IsNullOrEmpty(cmd) ? "" : " " + cmd);
+			Logger.WriteInfo("Restart: {0} {1}", Assembly.GetEntryAssembly().Location, line);
+			Process.Start(new ProcessStartInfo(Assembly.GetEntryAssembly().Location, line) { UseShellExecute = false });
+			Environment.Exit(0);
 		}
 	}
 }

@@ -152,8 +152,10 @@ namespace Ace.Tests
 			l.Stop();
 			Url = "net.tcp://localhost:" + port;
 			string coreDir = Path.GetFullPath(Path.Combine(AceFile.Instance.RunDir, "..", "core"));
-			DataFile = Path.Combine(Path.GetTempPath(), "coredata-" + port + ".xml");
+			DataFile = Path.Combine(Path.GetTempPath(), "core-" + port, "coredata.xml");
+			Directory.CreateDirectory(Path.GetDirectoryName(DataFile));
 			File.Copy(Path.Combine(coreDir, "coredata.xml"), DataFile, true);
+			CopyFolder(Path.Combine(coreDir, "samples"), Path.Combine(Path.GetDirectoryName(DataFile), "samples"));
 			if (editData != null) editData(DataFile);
 			m_Process = Process.Start(new ProcessStartInfo(Path.Combine(coreDir, "core.exe"), String.Format("-url {0} -data \"{1}\"", Url, DataFile))
 			{
@@ -169,7 +171,14 @@ namespace Ace.Tests
 		}
 
 		public string Url { get; private set; }
+		/// <summary>The core's own copy of the data file, in a folder of its own.</summary>
 		public string DataFile { get; private set; }
+
+		static void CopyFolder(string from, string to)
+		{
+			Directory.CreateDirectory(to);
+			foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);
+		}
 
 		public void Dispose()
 		{

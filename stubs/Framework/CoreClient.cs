@@ -476,15 +476,20 @@ namespace Aoc.CoreClient
 		public IEnumerable<string> GetCachedItems() { lock (m_Lock) return m_CachedItems.ToList(); }
 		public IEnumerable<string> GetCachedFields() { lock (m_Lock) return m_CachedFields.ToList(); }
 
+		/// <summary>Forgets the items, fields and values kept, so they are asked again.</summary>
 		public void ClearAllCache()
 		{
-			throw new NotImplementedException();
+			lock (m_Lock)
+			{
+				m_Items.Clear();
+				m_CachedItems.Clear();
+				m_CachedFields.Clear();
+			}
+			RefreshAllClusters();
 		}
 
-		public void OnHierarchyChanged()
-		{
-			throw new NotImplementedException();
-		}
+		/// <summary>The items' grouping changed on the core: every cluster is read again.</summary>
+		public void OnHierarchyChanged() { RefreshAllClusters(); }
 		#endregion
 
 		#region properties
@@ -503,9 +508,13 @@ namespace Aoc.CoreClient
 		public string M2KConnectionMode { get { return GetCoreProperty("M2KConnectionMode"); } }
 		public string M2KTcpServe { get { return GetCoreProperty("M2KTcpServe"); } }
 
-		public void ProviderCommand(string cmd)
+		/// <summary>A command the core's data provider carries out; false with the reason logged when refused.</summary>
+		public bool ProviderCommand(string cmd)
 		{
-			throw new NotImplementedException();
+			string reply = TryAsk("PROVIDER", cmd);
+			if (reply == "OK") return true;
+			Logger.WriteError("Provider command {0}: {1}", cmd, reply ?? "no connection");
+			return false;
 		}
 		#endregion
 

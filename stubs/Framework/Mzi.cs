@@ -69,14 +69,35 @@ namespace Solvelin.Ace.UI
 			}
 		}
 
-		public static void OpenInflationSetDialog()
+		/// <summary>The yearly inflation (percent) that index-linked values are calculated with; kept in the registry.</summary>
+		public static decimal Inflation
 		{
-			throw new NotImplementedException();
+			get
+			{
+				decimal d;
+				return Decimal.TryParse(Solvelin.Ace.Util.AceRegistry.ReadFromRegistry("Calc", "Inflation"), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out d) ? d : 0;
+			}
+			set { Solvelin.Ace.Util.AceRegistry.SaveToRegistry("Calc", "Inflation", value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
 		}
 
+		public static void OpenInflationSetDialog()
+		{
+			using (var f = new Form { Text = "הגדרת אינפלציה", RightToLeft = RightToLeft.Yes, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterScreen, ClientSize = new Size(260, 90), MinimizeBox = false, MaximizeBox = false })
+			{
+				var value = new NumericUpDown { DecimalPlaces = 2, Minimum = -100, Maximum = 1000, Value = Inflation, Location = new Point(20, 15), Width = 100, Name = "Inflation" };
+				var ok = new Button { Text = "אישור", DialogResult = DialogResult.OK, Location = new Point(20, 52) };
+				var cancel = new Button { Text = "ביטול", DialogResult = DialogResult.Cancel, Location = new Point(110, 52) };
+				f.Controls.AddRange(new Control[] { new Label { Text = "אינפלציה שנתית (%)", Location = new Point(130, 18), AutoSize = true }, value, ok, cancel });
+				f.AcceptButton = ok;
+				f.CancelButton = cancel;
+				if (f.ShowDialog() == DialogResult.OK) Inflation = value.Value;
+			}
+		}
+
+		/// <summary>The values of the item named by <paramref name="param"/>; <paramref name="alt"/> keeps the window modal.</summary>
 		public static void ExpandItem(Control origin, string param, bool alt)
 		{
-			throw new NotImplementedException();
+			DetailsWindow.Instance.Show(origin, param, DetailsWindowType.Details, alt);
 		}
 	}
 
@@ -442,9 +463,21 @@ namespace Solvelin.Ace.UI
 				new Font(String.IsNullOrEmpty(font) ? "Arial" : font, size + AceSkinManager.Instance.FontDelta));
 		}
 
-		public void CreateCssSkin(bool force)
+		/// <summary>The skin as CSS for the HTML controls: the user's Skins\css\&lt;name&gt;.css (kept unless <paramref name="force"/>).</summary>
+		public string CreateCssSkin(bool force)
 		{
-			throw new NotImplementedException();
+			string file = Path.Combine(AceFile.Instance.UserAppData, "Skins", "css", Name + ".css");
+			if (File.Exists(file) && !force) return file;
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			var css = new System.Text.StringBuilder();
+			foreach (XmlElement st in m_Styles)
+			{
+				string selector = st.GetAttribute("Area").ToLowerInvariant() + (st.GetAttribute("Path") == "" ? "" : "-" + st.GetAttribute("Path").ToLowerInvariant());
+				css.AppendFormat(".{0} {{ background-color: {1}; color: {2}; font-family: {3}; font-size: {4}pt; }}\n",
+					selector, st.GetAttribute("Back"), st.GetAttribute("Fore"), st.GetAttribute("Font"), st.GetAttribute("Size"));
+			}
+			File.WriteAllText(file, css.ToString());
+			return file;
 		}
 	}
 

@@ -272,19 +272,77 @@ namespace Solvelin.Ace.UI
 
 	public enum DetailsWindowType { Details, Snapothot }
 
+	/// <summary>A window with an item's values, or the values of the controls a window shows (a snapshot).</summary>
 	public class DetailsWindow
 	{
 		static readonly DetailsWindow s_Instance = new DetailsWindow();
 		public static DetailsWindow Instance { get { return s_Instance; } }
 
+		static readonly string[] s_Fields = { "name", "last", "change", "percentchange", "volume", "high", "low" };
+
 		/// <summary>The window a details view opens in.</summary>
 		public class DetailsForm : Form
 		{
+			public DetailsForm(string title, IEnumerable<string[]> rows)
+			{
+				Text = title;
+				RightToLeft = RightToLeft.Yes;
+				RightToLeftLayout = true;
+				StartPosition = FormStartPosition.CenterScreen;
+				ShowInTaskbar = false;
+				Size = new Size(520, 300);
+				var list = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
+				list.Columns.Add("", 120);
+				foreach (string f in s_Fields) list.Columns.Add(f, 55);
+				foreach (string[] r in rows) list.Items.Add(new ListViewItem(r));
+				Controls.Add(list);
+			}
+
+			public ListView List { get { return (ListView)Controls[0]; } }
 		}
 
-		public void Show(Control origin, object item, DetailsWindowType type, bool modal)
+		static string[] Row(string title, Item item)
 		{
-			throw new NotImplementedException();
+			var client = CoreClient.Instance;
+			return new[] { title }.Concat(s_Fields.Select(f => { object v = item == null ? null : client.GetData(item, client.GetField(f), null); return v == null ? "" : v.ToString(); })).ToArray();
+		}
+
+		/// <summary>
+		/// Details: the values of <paramref name="item"/>; Snapothot: a row for each control shown in
+		/// <paramref name="origin"/> that names an Item. <paramref name="modal"/> waits for the window to close.
+		/// </summary>
+		public DetailsForm Show(Control origin, object item, DetailsWindowType type, bool modal)
+		{
+			IEnumerable<string[]> rows;
+			string title;
+			if (type == DetailsWindowType.Snapothot)
+			{
+				title = "תמונת מצב";
+				var controls = origin == null ? Enumerable.Empty<Control>() : All(origin);
+				rows = controls.OfType<IMziControl>().Select(c => new { c, p = c.GetType().GetProperty("Item") })
+					.Where(x => x.p != null && x.p.PropertyType == typeof(string))
+					.Select(x => Row(x.c.Caption, CoreClient.Instance.GetItem((string)x.p.GetValue(x.c, null)))).ToList();
+			}
+			else
+			{
+				var i = item as Item ?? CoreClient.Instance.GetItem(item as string);
+				title = i == null ? "פריט לא קיים" : i.Name;
+				rows = new[] { Row(i == null ? "" : i.Symbol, i) };
+			}
+			var form = new DetailsForm(title, rows);
+			Form owner = origin == null ? null : origin.FindForm();
+			if (modal) form.ShowDialog(owner);
+			else form.Show(owner);
+			return form;
+		}
+
+		static IEnumerable<Control> All(Control c)
+		{
+			foreach (Control child in c.Controls)
+			{
+				yield return child;
+				foreach (Control d in All(child)) yield return d;
+			}
 		}
 	}
 
@@ -489,20 +547,35 @@ namespace Solvelin.Ace.UI
 		}
 	}
 
-	public class HtmlCtrlBase
+	/// <summary>Base of the controls that show an HTML page (none is registered in this client).</summary>
+	public class HtmlCtrlBase : AceRTControlBase
 	{
+		static readonly List<HtmlCtrlBase> s_Open = new List<HtmlCtrlBase>();
+
+		public HtmlCtrlBase()
+		{
+			lock (s_Open) s_Open.Add(this);
+			Disposed += (s, e) => { lock (s_Open) s_Open.Remove(this); };
+		}
+
+		public int Reloads { get; private set; }
+
+		/// <summary>The page is read again from its source.</summary>
+		public virtual void Reload() { Reloads++; }
+
 		public static void ReloadHtmlSource()
 		{
-			throw new NotImplementedException();
+			List<HtmlCtrlBase> open;
+			lock (s_Open) open = s_Open.ToList();
+			foreach (var c in open) c.Reload();
 		}
 	}
 
-	public class HtmlClusterBase
+	/// <summary>The HTML controls fed by a cluster.</summary>
+	public class HtmlClusterBase : HtmlCtrlBase
 	{
-		public static void ReloadHtmlClusters()
-		{
-			throw new NotImplementedException();
-		}
+		/// <summary>Their clusters send all their cells again.</summary>
+		public static void ReloadHtmlClusters() { CoreClient.Instance.RefreshAllClusters(); }
 	}
 
 	/// <summary>The machine and process, as the object browser shows them.</summary>

@@ -668,8 +668,12 @@ namespace Solvelin.Ace.UI
 				MziControlDescription description = d;
 				ContextMenuStrip.Items.Add(description.ToString(), null, (s, e) => PlaceControl(description));
 			}
-			if (MziControl == null) return;
 			ContextMenuStrip.Items.Add(new ToolStripSeparator());
+			ContextMenuStrip.Items.Add("תמונת מצב", null, (s, e) => MziGui.Application.MenuCommand(this, "PortfolioSnapshot", ""));
+			if (MziControl == null) return;
+			var item = MziControl.GetType().GetProperty("Item");
+			if (item != null && item.PropertyType == typeof(string))
+				ContextMenuStrip.Items.Add("פרטי הנייר", null, (s, e) => MziGui.Application.MenuCommand(this, "ExpandItem", (string)item.GetValue(MziControl, null)));
 			ContextMenuStrip.Items.Add("מאפיינים", null, (s, e) => MziGui.Application.ShowPropertiesForObject(MziControl));
 		}
 

@@ -224,6 +224,8 @@ namespace AceCore
 					var item = Item(Part(p, 1));
 					return item == null ? "" : (string)item.Attribute("Symbol") + "\t" + (string)item.Attribute("Name");
 				}
+				case "PROVIDER":
+					return ProviderCommand(Part(p, 1));
 				case "PATH":
 				{
 					string scope = Part(p, 1);
@@ -245,6 +247,40 @@ namespace AceCore
 				}
 				default:
 					return "!error!unknown request " + p[0];
+			}
+		}
+
+		/// <summary>
+		/// copysamplesfiles: the files of "samples" beside the data file go to the folder the property
+		/// SamplesFolder names; openthubacefolder: the hub folder (property HubFolder) opens on this machine.
+		/// </summary>
+		string ProviderCommand(string cmd)
+		{
+			switch (cmd.ToLowerInvariant())
+			{
+				case "copysamplesfiles":
+				{
+					string target = Path.Combine(DataFolder, Property("SamplesFolder"));
+					Directory.CreateDirectory(target);
+					foreach (string f in Directory.GetFiles(Path.Combine(DataFolder, "samples"))) File.Copy(f, Path.Combine(target, Path.GetFileName(f)), true);
+					return "OK";
+				}
+				case "openthubacefolder":
+				{
+					string hub = Path.Combine(DataFolder, Property("HubFolder"));
+					Directory.CreateDirectory(hub);
+					try
+					{
+						Process.Start(hub);
+					}
+					catch (Exception e)
+					{
+						return "!error!" + e.Message;
+					}
+					return "OK";
+				}
+				default:
+					return "!error!unknown provider command " + cmd;
 			}
 		}
 
