@@ -8,9 +8,10 @@ namespace Ace.Tests
 {
 	public class StartTests
 	{
-		/// <summary>Program.Main's steps up to the message loop.</summary>
+		/// <summary>Program.Main's steps up to the message loop (a new process has no controls yet).</summary>
 		public static AceApplication Start()
 		{
+			AceControlsManager.Instance.LoadedControls.Clear();
 			var app = new AceApplication(AceApplicationOptions.Load());
 			app.InitGui();
 			return app;
