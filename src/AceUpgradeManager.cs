@@ -29,9 +29,12 @@ namespace Solvelin.Ace.UI
 			get { return File.Exists(Path.Combine(AceFile.Instance.UserAppData, MarkerFile)); }
 		}
 
+		/// <summary>The first start after an upgrade writes the options in the new version's form and forgets the upgrade.</summary>
 		public void UpdateAceOptions()
 		{
-			throw new NotImplementedException();
+			var options = AceBase.ApplicationOptions;
+			if (options != null) options.SaveOptions();
+			File.Delete(Path.Combine(AceFile.Instance.UserAppData, MarkerFile));
 		}
 
 		public void StartListenToNewUpgFiles()
@@ -44,9 +47,38 @@ namespace Solvelin.Ace.UI
 			m_Watcher.EnableRaisingEvents = true;
 		}
 
+		bool m_Asking;
+
+		/// <summary>Asks (on the bar's thread) whether to restart now; Yes applies the upgrade.</summary>
 		void OnNewUpgradeFile(string path)
 		{
-			throw new NotImplementedException();
+			var bar = MziGui.Application == null ? null : MziGui.Application.AceBar;
+			if (bar == null || bar.IsDisposed || m_Asking) return;
+			m_Asking = true;
+			bar.BeginInvoke((Action)(() =>
+			{
+				try
+				{
+					if (File.Exists(path) && AceMessageBox.Show(bar, AceMessageBoxButtons.YesNo, AceMessageBoxResult.Yes, "שדרוג " + m_ProcessName,
+						"גירסה חדשה התקבלה. לאתחל עכשיו ולהתקין אותה?") == AceMessageBoxResult.Yes) ApplyUpgrade(path);
+				}
+				finally
+				{
+					m_Asking = false;
+				}
+			}));
+		}
+
+		/// <summary>The upgrade's files go into the program folder, the next start is marked as after an upgrade, and the client restarts.</summary>
+		public void ApplyUpgrade(string path)
+		{
+			Logger.WriteInfo("Upgrade from {0}", path);
+			m_Restart.UserFilesFolder = AceFile.Instance.RunDir;
+			m_Restart.SaveUserFiles();
+			Solvelin.Ace.Util.UpgradeManager.ExtractZip(path, AceFile.Instance.RunDir);
+			File.Delete(path);
+			File.WriteAllText(Path.Combine(AceFile.Instance.UserAppData, MarkerFile), DateTime.Now.ToString("o"));
+			m_Restart.RerunAce("", false);
 		}
 
 		public void Cleanup()

@@ -351,6 +351,7 @@ namespace Aoc.CoreClient
 					Request(CoreUrl, 3000, "LOGIN", m_User, m_Password, m_App, m_Version);
 				}
 				PushProviders(Ask("PROVIDERS"));
+				foreach (var f in Users.OfType<FileInfoUser>()) Download(f);
 			}
 			catch (Exception)
 			{
@@ -359,6 +360,29 @@ namespace Aoc.CoreClient
 		}
 
 		string m_Providers;
+
+		/// <summary>The core's file, when it is new, is written complete into the user's folder (as name.part, then renamed).</summary>
+		void Download(FileInfoUser f)
+		{
+			string reply = Ask("FILE", f.FileName, f.Stamp ?? "");
+			int tab = reply.IndexOf('\t');
+			if (tab < 0) return;
+			string target = Path.Combine(f.Folder, f.FileName), part = target + ".part";
+			try
+			{
+				Directory.CreateDirectory(f.Folder);
+				File.WriteAllBytes(part, Convert.FromBase64String(reply.Substring(tab + 1)));
+				if (File.Exists(target)) File.Delete(target);
+				File.Move(part, target);
+			}
+			catch (Exception e)
+			{
+				Logger.WriteException(e, "Download " + target);
+				return;
+			}
+			f.Stamp = reply.Substring(0, tab);
+			CoreFilesWatcher.Instance.Notify(new FileInfo(target));
+		}
 
 		/// <summary>The external providers' status goes to the info users when it changed (or a user is new).</summary>
 		void PushProviders(string xml)
@@ -799,6 +823,8 @@ namespace Aoc.CoreClient
 
 		public string FileName { get; private set; }
 		public string Folder { get; private set; }
+		/// <summary>The core's stamp of the copy received last.</summary>
+		public string Stamp { get; set; }
 
 		public void OnConnected()
 		{
@@ -809,12 +835,13 @@ namespace Aoc.CoreClient
 		}
 	}
 
-	/// <summary>Tells its users about each file that arrives complete in the folder.</summary>
+	/// <summary>Tells its users about each file that arrives complete in the folder (written there, or renamed into it).</summary>
 	public class CoreFilesWatcher
 	{
 		static readonly CoreFilesWatcher s_Instance = new CoreFilesWatcher();
 		public static CoreFilesWatcher Instance { get { return s_Instance; } }
 		readonly List<ICoreFileNotifyUser> m_Users = new List<ICoreFileNotifyUser>();
+		FileSystemWatcher m_Watcher;
 
 		public string Folder { get; private set; }
 		public string Filter { get; private set; }
@@ -823,11 +850,53 @@ namespace Aoc.CoreClient
 		{
 			Folder = folder;
 			Filter = filter;
+			if (m_Watcher != null) m_Watcher.Dispose();
+			Directory.CreateDirectory(folder);
+			m_Watcher = new FileSystemWatcher(folder, filter);
+			m_Watcher.Created += (s, e) => Arrived(e.FullPath);
+			m_Watcher.Renamed += (s, e) => Arrived(e.FullPath);
+			m_Watcher.EnableRaisingEvents = true;
+		}
+
+		/// <summary>A file being written (name.part) is told of once it has its name.</summary>
+		void Arrived(string path)
+		{
+			if (path.EndsWith(".part")) return;
+			Thread.Sleep(200);
+			if (File.Exists(path)) Notify(new FileInfo(path));
 		}
 
 		public void RegisterNotifyUser(ICoreFileNotifyUser user)
 		{
-			lock (m_Users) m_Users.Add(user);
+			lock (m_Users) if (!m_Users.Contains(user)) m_Users.Add(user);
+		}
+
+		DateTime m_LastTime;
+		string m_LastFile;
+
+		/// <summary>Each completed file is told once, however many notices announce it.</summary>
+		public void Notify(FileInfo fi)
+		{
+			List<ICoreFileNotifyUser> users;
+			lock (m_Users)
+			{
+				fi.Refresh();
+				if (fi.FullName == m_LastFile && fi.LastWriteTimeUtc == m_LastTime) return;
+				m_LastFile = fi.FullName;
+				m_LastTime = fi.LastWriteTimeUtc;
+				users = m_Users.ToList();
+			}
+			foreach (var u in users)
+			{
+				try
+				{
+					u.OnNotifyCoreFile(fi);
+				}
+				catch (Exception e)
+				{
+					Logger.WriteException(e, "File " + fi.Name);
+				}
+			}
 		}
 	}
 }

@@ -81,9 +81,10 @@ namespace Solvelin.Ace.UI
 		/// <summary>The menus, and at the end the zone chooser.</summary>
 		public void SetMenus(IEnumerable<ToolStripItem> items)
 		{
-			m_Menu.Items.Clear();
-			m_Menu.Items.AddRange(items.ToArray());
-			m_Menu.Items.Add(m_Zones);
+			foreach (ToolStripItem old in m_Menu.Items.Cast<ToolStripItem>().Where(i => i != m_Zones).ToList()) m_Menu.Items.Remove(old);
+			int at = 0;
+			foreach (ToolStripItem item in items) m_Menu.Items.Insert(at++, item);
+			if (!m_Menu.Items.Contains(m_Zones)) m_Menu.Items.Add(m_Zones);
 			FillZones();
 		}
 

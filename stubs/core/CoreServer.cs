@@ -226,6 +226,8 @@ namespace AceCore
 				}
 				case "PROVIDER":
 					return ProviderCommand(Part(p, 1));
+				case "FILE":
+					return SendFile(Part(p, 1), Part(p, 2));
 				case "PATH":
 				{
 					string scope = Part(p, 1);
@@ -247,6 +249,29 @@ namespace AceCore
 				}
 				default:
 					return "!error!unknown request " + p[0];
+			}
+		}
+
+		/// <summary>"stamp\tbase64 of the zip" of the folder the file names, "same" when the client has that stamp, "none" when there is no such file.</summary>
+		string SendFile(string name, string knownStamp)
+		{
+			var file = Section("Files", "File").FirstOrDefault(f => String.Equals((string)f.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
+			string folder = file == null ? null : Path.Combine(DataFolder, (string)file.Attribute("Folder"));
+			if (folder == null || !Directory.Exists(folder)) return "none";
+			var files = Directory.GetFiles(folder, "*", SearchOption.AllDirectories);
+			string stamp = files.Length == 0 ? "0" : files.Max(f => File.GetLastWriteTimeUtc(f)).Ticks.ToString();
+			if (stamp == knownStamp) return "same";
+			using (var ms = new MemoryStream())
+			{
+				using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
+				{
+					foreach (string f in files)
+					{
+						var entry = zip.CreateEntry(f.Substring(folder.Length + 1).Replace('\\', '/'));
+						using (var to = entry.Open()) using (var from = File.OpenRead(f)) from.CopyTo(to);
+					}
+				}
+				return stamp + "\t" + Convert.ToBase64String(ms.ToArray());
 			}
 		}
 
