@@ -622,6 +622,14 @@ namespace Aoc.CoreClient
 			return item;
 		}
 
+		/// <summary>The core's items whose symbol or name holds the text, at most MaxItemSearchResult.</summary>
+		public List<Item> SearchItems(string text)
+		{
+			string reply = String.IsNullOrEmpty(text) ? null : TryAsk("SEARCH", text, MaxItemSearchResult.ToString());
+			if (reply == null) return new List<Item>();
+			return Lines(reply).Select(l => l.Split('\t')).Where(f => f.Length == 2).Select(f => new Item(f[0], f[1])).ToList();
+		}
+
 		public Field GetField(string name)
 		{
 			if (String.IsNullOrEmpty(name)) return null;

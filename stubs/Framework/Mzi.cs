@@ -549,9 +549,17 @@ namespace Solvelin.Ace.UI
 			throw new NotImplementedException();
 		}
 
+		/// <summary>The text of the styles and the open windows grows (or shrinks) by <paramref name="delta"/> points.</summary>
 		public void ChangeFontSize(int delta)
 		{
-			throw new NotImplementedException();
+			if (FontDelta + delta < -6) return;
+			FontDelta += delta;
+			foreach (Form f in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+			{
+				f.Font = new Font(f.Font.FontFamily, f.Font.Size + delta, f.Font.Style);
+			}
+			var h = CurrentSkinChanged;
+			if (h != null && CurrentSkin != null) h(this, new SkinEventArgs(CurrentSkin.Name));
 		}
 	}
 

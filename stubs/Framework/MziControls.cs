@@ -259,14 +259,65 @@ namespace Solvelin.Ace.UI
 
 	public enum ItemChooserMode { FrameMode, FindMode, GridChaingMode, SelectMode }
 
+	/// <summary>Finds the core's items by symbol or name; the mode (frame, find, grid chain, select) is shown in its caption.</summary>
 	[MziControl("ItemChooser", "בחירת נייר", "", MziControlUsage.All, "כלים")]
 	public class ItemChooser : AceRTControlBase
 	{
-		public ItemChooserMode CurrentMode { get; set; }
+		readonly TextBox m_Search = new TextBox { Dock = DockStyle.Top };
+		readonly ListBox m_Results = new ListBox { Dock = DockStyle.Fill };
+		ItemChooserMode m_Mode;
 
+		public ItemChooser()
+		{
+			RightToLeft = RightToLeft.Yes;
+			Controls.Add(m_Results);
+			Controls.Add(m_Search);
+			m_Search.TextChanged += (s, e) => Search();
+		}
+
+		public ItemChooserMode CurrentMode
+		{
+			get { return m_Mode; }
+			set
+			{
+				m_Mode = value;
+				Form f = FindForm();
+				if (f is MziFrameWin) f.Text = Caption;
+			}
+		}
+
+		public override string Caption
+		{
+			get
+			{
+				switch (m_Mode)
+				{
+					case ItemChooserMode.FindMode: return "בחירת נייר - חיפוש";
+					case ItemChooserMode.GridChaingMode: return "בחירת נייר - שרשור לטבלה";
+					case ItemChooserMode.SelectMode: return "בחירת נייר - בחירה";
+					default: return "בחירת נייר - חלון";
+				}
+			}
+		}
+
+		public TextBox SearchBox { get { return m_Search; } }
+		public IEnumerable<Item> Results { get { return m_Results.Items.OfType<Item>(); } }
+
+		/// <summary>The cursor goes to the search box.</summary>
 		public void SetFocus()
 		{
-			throw new NotImplementedException();
+			Form f = FindForm();
+			if (f != null) f.ActiveControl = m_Search;
+			m_Search.Focus();
+		}
+
+		void Search()
+		{
+			m_Results.BeginUpdate();
+			m_Results.Items.Clear();
+			foreach (Item i in CoreClient.SearchItems(m_Search.Text)) m_Results.Items.Add(i);
+			m_Results.DisplayMember = "Name";
+			m_Results.EndUpdate();
 		}
 	}
 

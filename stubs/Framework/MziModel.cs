@@ -434,9 +434,16 @@ namespace Solvelin.Ace.UI
 			foreach (MziFrameWin f in m_Mesh.AceFrameWinCollection) f.Hide();
 		}
 
+		/// <summary>A new control of that kind in a frame window over the page; null when no such control is registered.</summary>
 		public IMziControl OpenTool(MziControlDescription description)
 		{
-			throw new NotImplementedException();
+			if (description == null) return null;
+			IMziControl c = description.CreateControl();
+			var article = new MziArticle();
+			article.ControlViewCollection.Add(new MziControlView { MziControl = c });
+			MziFrameWin frame = m_Mesh.OpenFrame(new MziSplitterPanel { Control = article }, Rectangle.Empty);
+			frame.Text = c.Caption;
+			return c;
 		}
 	}
 
@@ -669,12 +676,23 @@ namespace Solvelin.Ace.UI
 				ContextMenuStrip.Items.Add(description.ToString(), null, (s, e) => PlaceControl(description));
 			}
 			ContextMenuStrip.Items.Add(new ToolStripSeparator());
+			ContextMenuStrip.Items.Add("בחירת נייר", null, (s, e) => MziGui.Application.MenuCommand(this, "OpenItemChooser", "FrameMode"));
+			ContextMenuStrip.Items.Add("חלון צף חדש", null, (s, e) => { var page = FindPage(); if (page != null) page.MziMesh.OpenNewFrameWindow(); });
+			ContextMenuStrip.Items.Add("פצל לרוחב", null, (s, e) => SplitAtPoint(new Point(Width / 2, Height / 2), Orientation.Horizontal));
+			ContextMenuStrip.Items.Add("פצל לאורך", null, (s, e) => SplitAtPoint(new Point(Width / 2, Height / 2), Orientation.Vertical));
 			ContextMenuStrip.Items.Add("תמונת מצב", null, (s, e) => MziGui.Application.MenuCommand(this, "PortfolioSnapshot", ""));
 			if (MziControl == null) return;
 			var item = MziControl.GetType().GetProperty("Item");
 			if (item != null && item.PropertyType == typeof(string))
 				ContextMenuStrip.Items.Add("פרטי הנייר", null, (s, e) => MziGui.Application.MenuCommand(this, "ExpandItem", (string)item.GetValue(MziControl, null)));
 			ContextMenuStrip.Items.Add("מאפיינים", null, (s, e) => MziGui.Application.ShowPropertiesForObject(MziControl));
+		}
+
+		MziPage FindPage()
+		{
+			System.Windows.Forms.Control c = this;
+			while (c != null && !(c is MziPage)) c = c.Parent;
+			return c as MziPage;
 		}
 
 		/// <summary>A new control of that type replaces the panel's content; its properties open.</summary>
@@ -892,9 +910,17 @@ namespace Solvelin.Ace.UI
 
 	public static class MziControlHelper
 	{
+		/// <summary>The mesh of the shown page under a point of the screen; null if none.</summary>
 		public static MziMesh GetMeshAtPoint(Point screenPoint)
 		{
-			throw new NotImplementedException();
+			if (MziGui.Application == null) return null;
+			foreach (MziNotebook n in MziGui.Application.WindowCollection)
+			{
+				MziPageView v = n.PageViewCollection.SelectedPageView;
+				if (v == null || v.MziPage == null || !v.MziPage.Visible || !v.MziPage.IsHandleCreated) continue;
+				if (v.MziPage.RectangleToScreen(v.MziPage.ClientRectangle).Contains(screenPoint)) return v.MziPage.MziMesh;
+			}
+			return null;
 		}
 	}
 

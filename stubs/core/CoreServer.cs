@@ -219,6 +219,18 @@ namespace AceCore
 					return String.Join("\n", Section("Alerts", "Alert")
 						.Where(a => Part(p, 1) == "" || String.Equals((string)a.Attribute("Item"), Part(p, 1), StringComparison.OrdinalIgnoreCase))
 						.Select(a => String.Join("\t", new[] { "Id", "Template", "Item", "Field", "Op", "Value" }.Select(n => (string)a.Attribute(n)))));
+				case "SEARCH":
+				{
+					string text = Part(p, 1);
+					int max;
+					if (!Int32.TryParse(Part(p, 2), out max)) max = 50;
+					lock (m_Lock)
+					{
+						return String.Join("\n", Section("Items", "Item")
+							.Where(i => ((string)i.Attribute("Symbol")).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 || ((string)i.Attribute("Name")).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+							.Take(max).Select(i => (string)i.Attribute("Symbol") + "\t" + (string)i.Attribute("Name")));
+					}
+				}
 				case "ITEM":
 				{
 					var item = Item(Part(p, 1));
