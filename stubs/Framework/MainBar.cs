@@ -57,7 +57,10 @@ namespace Solvelin.Ace.UI
 				var z = m_Zones.SelectedItem as ZoneItem;
 				if (z != null && !m_FillingZones) MziGui.Application.ZoneCollection.SelectedZone = z.Zone;
 			};
-			if (MziGui.Application != null) MziGui.Application.ZoneCollection.PropertyChanged += (s, e) => FillZones();
+			if (MziGui.Application == null) return;
+			MziGui.Application.ZoneCollection.PropertyChanged += (s, e) => FillZones();
+			MziGui.Application.CurrentSkinChanged += (s, e) => ApplySkin();
+			ApplySkin();
 			m_Tray.ContextMenuStrip = new ContextMenuStrip();
 			m_Tray.Visible = true;
 			m_Blink.Tick += (s, e) =>
@@ -66,6 +69,11 @@ namespace Solvelin.Ace.UI
 				m_IconIndex = (m_IconIndex + 1) % m_Icons.Count;
 				m_Tray.Icon = m_Icons[m_IconIndex];
 			};
+		}
+
+		void ApplySkin()
+		{
+			if (AceSkinManager.Instance.CurrentSkin != null) DrawStyle.ApplyDrawStyle(this, MziGui.Application.GetDrawStyle(this));
 		}
 
 		/// <summary>The bar keeps its minimum size whatever size it is given.</summary>

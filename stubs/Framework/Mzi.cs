@@ -539,14 +539,78 @@ namespace Solvelin.Ace.UI
 			}
 		}
 
-		public void ShowColorRefDialog(object target)
-		{
-			throw new NotImplementedException();
-		}
+		/// <summary>Edits the skin's default colours (the style every element without its own takes).</summary>
+		public void ShowColorRefDialog(object target) { EditStyle(""); }
 
+		/// <summary>Edits the style of the object's kind (its type name; the default style for none or a menu item).</summary>
 		public void ShowStyleDialog(object target, Aoc.Core.FieldInfo field)
 		{
-			throw new NotImplementedException();
+			EditStyle(target == null || target is ToolStripItem ? "" : target.GetType().Name);
+		}
+
+		void EditStyle(string path)
+		{
+			AceSkin skin = CurrentSkin;
+			if (skin == null) return;
+			DrawStyle ds = skin.GetDrawStyle("Mzi", null, path, null, null);
+			using (var dlg = new StyleDialog(path == "" ? "צבעי בסיס" : "סגנון " + path, ds))
+			{
+				if (dlg.ShowDialog() != DialogResult.OK) return;
+				SaveStyle(skin, "Mzi", path, dlg.Style);
+			}
+		}
+
+		/// <summary>The style goes into the user's copy of the skin (made from the shipped one), which is used from now on.</summary>
+		public void SaveStyle(AceSkin skin, string area, string path, DrawStyle style)
+		{
+			string userCopy = Path.Combine(AceFile.Instance.UserAppData, "Skins", Path.GetFileName(skin.SkinPath));
+			Directory.CreateDirectory(Path.GetDirectoryName(userCopy));
+			if (!File.Exists(userCopy)) File.Copy(skin.SkinPath, userCopy);
+			var doc = new XmlDocument();
+			doc.Load(userCopy);
+			XmlElement el = doc.DocumentElement.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == "Style" && e.GetAttribute("Area") == area && e.GetAttribute("Path") == path);
+			if (el == null) el = (XmlElement)doc.DocumentElement.AppendChild(doc.CreateElement("Style"));
+			el.SetAttribute("Area", area);
+			el.SetAttribute("Path", path);
+			el.SetAttribute("Back", ColorTranslator.ToHtml(style.BackColor));
+			el.SetAttribute("Fore", ColorTranslator.ToHtml(style.ForeColor));
+			el.SetAttribute("Font", style.Font.FontFamily.Name);
+			el.SetAttribute("Size", (style.Font.Size - FontDelta).ToString(System.Globalization.CultureInfo.InvariantCulture));
+			doc.Save(userCopy);
+			m_Current = null;
+			var h = CurrentSkinChanged;
+			if (h != null) h(this, new SkinEventArgs(CurrentSkin.Name));
+		}
+
+		/// <summary>Colours and font of one style.</summary>
+		class StyleDialog : Form
+		{
+			public StyleDialog(string title, DrawStyle style)
+			{
+				Style = new DrawStyle(style.BackColor, style.ForeColor, style.Font);
+				Text = title;
+				RightToLeft = RightToLeft.Yes;
+				FormBorderStyle = FormBorderStyle.FixedDialog;
+				StartPosition = FormStartPosition.CenterScreen;
+				MinimizeBox = MaximizeBox = false;
+				ClientSize = new Size(300, 150);
+				var sample = new Label { Text = "דוגמה Sample 123", TextAlign = ContentAlignment.MiddleCenter, Bounds = new Rectangle(12, 12, 276, 40) };
+				Action show = () => { sample.BackColor = Style.BackColor; sample.ForeColor = Style.ForeColor; sample.Font = Style.Font; };
+				show();
+				var back = new Button { Text = "רקע...", Bounds = new Rectangle(12, 62, 88, 26) };
+				var fore = new Button { Text = "טקסט...", Bounds = new Rectangle(106, 62, 88, 26) };
+				var font = new Button { Text = "גופן...", Bounds = new Rectangle(200, 62, 88, 26) };
+				back.Click += (s, e) => { using (var d = new ColorDialog { Color = Style.BackColor }) if (d.ShowDialog() == DialogResult.OK) { Style.BackColor = d.Color; show(); } };
+				fore.Click += (s, e) => { using (var d = new ColorDialog { Color = Style.ForeColor }) if (d.ShowDialog() == DialogResult.OK) { Style.ForeColor = d.Color; show(); } };
+				font.Click += (s, e) => { using (var d = new FontDialog { Font = Style.Font }) if (d.ShowDialog() == DialogResult.OK) { Style.Font = d.Font; show(); } };
+				var ok = new Button { Text = "אישור", DialogResult = DialogResult.OK, Bounds = new Rectangle(106, 110, 88, 26) };
+				var cancel = new Button { Text = "ביטול", DialogResult = DialogResult.Cancel, Bounds = new Rectangle(200, 110, 88, 26) };
+				Controls.AddRange(new Control[] { sample, back, fore, font, ok, cancel });
+				AcceptButton = ok;
+				CancelButton = cancel;
+			}
+
+			public DrawStyle Style { get; private set; }
 		}
 
 		/// <summary>The text of the styles and the open windows grows (or shrinks) by <paramref name="delta"/> points.</summary>

@@ -239,6 +239,20 @@ namespace Solvelin.Ace.UI
 				Controls.Add(view.MziNotebook);
 				Move += Changed;
 				Resize += Changed;
+				if (MziGui.Application == null) return;
+				SkinEventHandler skin = (s, e) => ApplySkin();
+				MziGui.Application.CurrentSkinChanged += skin;
+				Disposed += (s, e) => MziGui.Application.CurrentSkinChanged -= skin;
+				ApplySkin();
+			}
+
+			/// <summary>The window follows the skin's style for notebooks.</summary>
+			void ApplySkin()
+			{
+				if (AceSkinManager.Instance.CurrentSkin == null) return;
+				DrawStyle ds = MziGui.Application.GetDrawStyle(m_View.MziNotebook);
+				DrawStyle.ApplyDrawStyle(this, ds);
+				foreach (TabPage t in m_View.MziNotebook.TabPages) t.BackColor = ds.BackColor;
 			}
 
 			void Changed(object sender, EventArgs e)

@@ -253,7 +253,13 @@ namespace Solvelin.Ace.Util
 			return AceFile.FindIgnoreCase(path) ?? path;
 		}
 
-		public static Image Load(string name) { return Image.FromFile(PathOf(name)); }
+		/// <summary>The image's Tag is its file name.</summary>
+		public static Image Load(string name)
+		{
+			Image i = Image.FromFile(PathOf(name));
+			i.Tag = name;
+			return i;
+		}
 
 		/// <summary><paramref name="fromSkinImages"/>: looked up first in the current skin-images folder "Images\name".</summary>
 		public static Image Load(string name, bool fromSkinImages)
@@ -265,7 +271,12 @@ namespace Solvelin.Ace.Util
 				if (!String.IsNullOrEmpty(skinImages))
 				{
 					string p = AceFile.FindIgnoreCase(Path.Combine(AceFile.Instance.RunDir, "Images", skinImages, name));
-					if (p != null) return Image.FromFile(p);
+					if (p != null)
+					{
+						Image i = Image.FromFile(p);
+						i.Tag = name;
+						return i;
+					}
 				}
 			}
 			return Load(name);
