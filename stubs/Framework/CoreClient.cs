@@ -645,6 +645,22 @@ namespace Aoc.CoreClient
 			return reply == null || reply.StartsWith("!") ? null : reply;
 		}
 
+		/// <summary>Keeps the alert on the core (a new one when its Id is -1, which then gets the core's id).</summary>
+		public void SaveAlert(Alert a)
+		{
+			string reply = Ask("SAVEALERT", a.Id.ToString(), a.TemplateId, a.ItemId, a.Field, a.Operator, a.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			a.Id = Int32.Parse(reply);
+		}
+
+		/// <summary>A new alert on the item from the core's template of that name (field, operator, value).</summary>
+		public Alert AlertFromTemplate(string itemId, string templateName)
+		{
+			string[] f = (TryAsk("TEMPLATE", templateName) ?? "").Split('\t');
+			double v;
+			Double.TryParse(f.Length > 2 ? f[2] : "", System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v);
+			return new Alert { Id = -1, TemplateId = templateName, ItemId = itemId, Field = f.Length > 1 ? f[0] : "last", Operator = f.Length > 1 ? f[1] : ">", Value = v };
+		}
+
 		/// <summary>The core's alerts on the item ("" = all); with <paramref name="occurredOnly"/>, only those that fired.</summary>
 		public Alert[] GetAlerts(string itemId, bool occurredOnly)
 		{

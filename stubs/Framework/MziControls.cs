@@ -567,19 +567,81 @@ namespace Solvelin.Ace.UI
 			m_Timer = null;
 		}
 
+		static Form ListWindow(string title, IEnumerable<Alert> alerts)
+		{
+			var f = new Form { Text = title, RightToLeft = RightToLeft.Yes, RightToLeftLayout = true, StartPosition = FormStartPosition.CenterScreen, ShowInTaskbar = false, Size = new Size(460, 280) };
+			var list = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, Name = "Alerts" };
+			foreach (string c in new[] { "מספר", "תבנית", "נייר", "שדה", "תנאי", "ערך" }) list.Columns.Add(c, 70);
+			foreach (Alert a in alerts) list.Items.Add(new ListViewItem(a.ToString().Split('\t')) { Tag = a });
+			list.DoubleClick += (s, e) =>
+			{
+				if (list.SelectedItems.Count == 0) return;
+				var a = (Alert)list.SelectedItems[0].Tag;
+				Instance.OpenEditor(a.ItemId, a.Id, null);
+			};
+			f.Controls.Add(list);
+			return f;
+		}
+
+		/// <summary>The core's alerts; a double click edits one.</summary>
 		public void OpenStatusControl()
 		{
-			throw new NotImplementedException();
+			ListWindow("רשימת התראות", CoreClient.Instance.GetAlerts("", false)).Show();
 		}
 
+		/// <summary>
+		/// Edits the item's alert <paramref name="alertId"/>, or (-1) a new one from the template; OK keeps
+		/// it on the core.
+		/// </summary>
 		public void OpenEditor(string itemId, int alertId, string templateName)
 		{
-			throw new NotImplementedException();
+			Alert alert = alertId >= 0 ? CoreClient.Instance.GetAlerts(itemId, false).FirstOrDefault(a => a.Id == alertId) : null;
+			if (alert == null) alert = CoreClient.Instance.AlertFromTemplate(itemId, templateName);
+			using (var f = new AlertEditor(alert))
+			{
+				if (f.ShowDialog() == DialogResult.OK) CoreClient.Instance.SaveAlert(alert);
+			}
 		}
 
+		/// <summary>The alerts that fired since the start.</summary>
 		public void OpenOccurredLogControl()
 		{
-			throw new NotImplementedException();
+			ListWindow("התראות שהתרחשו", m_Occurred).Show();
+		}
+
+		/// <summary>The alert's condition: field, operator and value.</summary>
+		public class AlertEditor : Form
+		{
+			public AlertEditor(Alert alert)
+			{
+				Alert = alert;
+				Text = (alert.Id < 0 ? "התראה חדשה - " : "התראה " + alert.Id + " - ") + alert.ItemId;
+				RightToLeft = RightToLeft.Yes;
+				FormBorderStyle = FormBorderStyle.FixedDialog;
+				StartPosition = FormStartPosition.CenterScreen;
+				MinimizeBox = MaximizeBox = false;
+				ClientSize = new Size(300, 130);
+				var field = new TextBox { Name = "Field", Text = alert.Field, Bounds = new Rectangle(12, 12, 100, 22) };
+				var op = new ComboBox { Name = "Operator", DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(118, 12, 50, 22) };
+				op.Items.AddRange(new object[] { ">", "<" });
+				op.SelectedItem = alert.Operator == "<" ? "<" : ">";
+				var value = new TextBox { Name = "Value", Text = alert.Value.ToString(System.Globalization.CultureInfo.InvariantCulture), Bounds = new Rectangle(174, 12, 110, 22) };
+				var ok = new Button { Text = "אישור", DialogResult = DialogResult.OK, Bounds = new Rectangle(118, 90, 80, 26) };
+				var cancel = new Button { Text = "ביטול", DialogResult = DialogResult.Cancel, Bounds = new Rectangle(204, 90, 80, 26) };
+				ok.Click += (s, e) =>
+				{
+					double v;
+					Double.TryParse(value.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v);
+					alert.Field = field.Text;
+					alert.Operator = (string)op.SelectedItem;
+					alert.Value = v;
+				};
+				Controls.AddRange(new Control[] { field, op, value, new Label { Text = "תבנית: " + alert.TemplateId, Bounds = new Rectangle(12, 50, 272, 22) }, ok, cancel });
+				AcceptButton = ok;
+				CancelButton = cancel;
+			}
+
+			public Alert Alert { get; private set; }
 		}
 	}
 

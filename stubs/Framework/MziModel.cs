@@ -1020,7 +1020,9 @@ namespace Solvelin.Ace.UI
 	{
 		public ChatControlWindow()
 		{
-			throw new NotImplementedException();
+			Text = "צ'אט";
+			Size = new Size(420, 480);
+			Controls.Add(Solvelin.AIEBrowser.aiefarm.CreateBrowser(Aoc.CoreClient.CoreClient.Instance.GetChatUrl()));
 		}
 	}
 

@@ -112,6 +112,31 @@ namespace Solvelin.AIEBrowser
 		public static void End() { Initialized = false; }
 
 		public static void SetBackgroundColor(Color c) { BackgroundColor = c; }
+
+		/// <summary>A browser control for the address: this stand-in shows the page's text.</summary>
+		public static Control CreateBrowser(string url)
+		{
+			var view = new TextBox { Multiline = true, ReadOnly = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Vertical, BackColor = BackgroundColor.IsEmpty ? SystemColors.Window : BackgroundColor };
+			var panel = new Panel { Dock = DockStyle.Fill };
+			panel.Controls.Add(view);
+			panel.Controls.Add(new Label { Text = url, Dock = DockStyle.Top, Name = "Address" });
+			var load = new Thread(() =>
+			{
+				string text;
+				try
+				{
+					using (var web = new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 }) text = web.DownloadString(url);
+				}
+				catch (Exception e)
+				{
+					text = e.Message;
+				}
+				if (view.IsHandleCreated) view.BeginInvoke((Action)(() => view.Text = text));
+				else view.HandleCreated += (s, e) => view.BeginInvoke((Action)(() => view.Text = text));
+			}) { IsBackground = true };
+			load.Start();
+			return panel;
+		}
 	}
 }
 
@@ -222,21 +247,20 @@ namespace Solvelin.Ace.Util
 		}
 	}
 
+	/// <summary>The Excel add-in: shipped in the program's "ExcelAddin", installed into the user's "ExcelAddin".</summary>
 	public static class ExcelAddInUtil
 	{
-		public static string GetAddinIstallFolder()
-		{
-			throw new NotImplementedException();
-		}
+		public static string GetAddinIstallFolder() { return Path.Combine(AceFile.Instance.UserAppData, "ExcelAddin"); }
 
-		public static bool IsAddinInstalled()
-		{
-			throw new NotImplementedException();
-		}
+		public static bool IsAddinInstalled() { return File.Exists(Path.Combine(GetAddinIstallFolder(), "AceExcelAddIn.dll")); }
 
+		/// <summary>Copies the add-in's files (and its registrator) into the install folder.</summary>
 		public static void InstallAddin()
 		{
-			throw new NotImplementedException();
+			string from = Path.Combine(AceFile.Instance.RunDir, "ExcelAddin"), to = GetAddinIstallFolder();
+			Directory.CreateDirectory(to);
+			foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);
+			Logger.WriteInfo("Excel add-in installed in {0}", to);
 		}
 	}
 

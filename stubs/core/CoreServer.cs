@@ -130,7 +130,9 @@ namespace AceCore
 					if (line.StartsWith("GET "))
 					{
 						while (!String.IsNullOrEmpty(reader.ReadLine())) { }
-						reply = "HTTP/1.0 200 OK\r\nContent-Type: text/plain; charset=utf-8\r\nConnection: close\r\n\r\n" + SignIn(line.Split(' ')[1]);
+						string path = line.Split(' ')[1];
+						reply = "HTTP/1.0 200 OK\r\nContent-Type: text/plain; charset=utf-8\r\nConnection: close\r\n\r\n"
+							+ (path.StartsWith("/chat") ? "<html><body><h1>צ'אט מגמה</h1><p>" + String.Join(", ", m_Connected.Where(u => u != "")) + "</p></body></html>" : SignIn(path));
 					}
 					else
 					{
@@ -231,6 +233,13 @@ namespace AceCore
 							.Take(max).Select(i => (string)i.Attribute("Symbol") + "\t" + (string)i.Attribute("Name")));
 					}
 				}
+				case "SAVEALERT":
+					return SaveAlert(p);
+				case "TEMPLATE":
+				{
+					var t = Section("AlertTemplates", "Template").FirstOrDefault(e => String.Equals((string)e.Attribute("Name"), Part(p, 1), StringComparison.OrdinalIgnoreCase));
+					return t == null ? "" : (string)t.Attribute("Field") + "\t" + (string)t.Attribute("Op") + "\t" + (string)t.Attribute("Value");
+				}
 				case "ITEM":
 				{
 					var item = Item(Part(p, 1));
@@ -261,6 +270,27 @@ namespace AceCore
 				}
 				default:
 					return "!error!unknown request " + p[0];
+			}
+		}
+
+		/// <summary>"SAVEALERT id template item field op value": id -1 adds an alert; the answer is its id.</summary>
+		string SaveAlert(string[] p)
+		{
+			lock (m_Lock)
+			{
+				var alerts = m_Data.Root.Element("Alerts");
+				if (alerts == null) m_Data.Root.Add(alerts = new XElement("Alerts"));
+				int id;
+				Int32.TryParse(Part(p, 1), out id);
+				XElement a = alerts.Elements().FirstOrDefault(e => (int)e.Attribute("Id") == id);
+				if (a == null)
+				{
+					id = alerts.Elements().Select(e => (int)e.Attribute("Id")).DefaultIfEmpty(0).Max() + 1;
+					alerts.Add(a = new XElement("Alert", new XAttribute("Id", id)));
+				}
+				string[] names = { "Template", "Item", "Field", "Op", "Value" };
+				for (int i = 0; i < names.Length; i++) a.SetAttributeValue(names[i], Part(p, i + 2));
+				return id.ToString();
 			}
 		}
 
