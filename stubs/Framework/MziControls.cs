@@ -586,7 +586,7 @@ namespace Solvelin.Ace.UI
 		/// <summary>The core's alerts; a double click edits one.</summary>
 		public void OpenStatusControl()
 		{
-			ListWindow("רשימת התראות", CoreClient.Instance.GetAlerts("", false)).Show();
+			ListWindow("רשימת התראות", CoreClient.Instance.GetAlerts("", false)).Show(MziGui.Application.AceBar);
 		}
 
 		/// <summary>
@@ -606,7 +606,7 @@ namespace Solvelin.Ace.UI
 		/// <summary>The alerts that fired since the start.</summary>
 		public void OpenOccurredLogControl()
 		{
-			ListWindow("התראות שהתרחשו", m_Occurred).Show();
+			ListWindow("התראות שהתרחשו", m_Occurred).Show(MziGui.Application.AceBar);
 		}
 
 		/// <summary>The alert's condition: field, operator and value.</summary>
