@@ -190,7 +190,9 @@ namespace Aoc.CoreClient
 			using (var tcp = new TcpClient())
 			{
 				IPEndPoint ep = ParseUrl(url);
-				if (!tcp.ConnectAsync(ep.Address, ep.Port).Wait(timeoutMs)) throw new IOException("core does not answer at " + url);
+				IAsyncResult connecting = tcp.BeginConnect(ep.Address, ep.Port, null, null);
+				if (!connecting.AsyncWaitHandle.WaitOne(timeoutMs)) throw new IOException("core does not answer at " + url);
+				tcp.EndConnect(connecting);
 				tcp.ReceiveTimeout = timeoutMs * 4;
 				var stream = tcp.GetStream();
 				byte[] line = Encoding.UTF8.GetBytes(String.Join("\t", parts.Select(p => (p ?? "").Replace('\t', ' ').Replace('\n', ' '))) + "\n");
