@@ -481,8 +481,13 @@ namespace Aoc.CoreClient
 			m_Status = ConnectionStatus.Disconnected;
 		}
 
+		/// <summary>No cluster updates any more.</summary>
 		public void EndUpdates()
 		{
+			lock (m_Lock)
+			{
+				foreach (Cluster c in m_Clusters) c.Enabled = false;
+			}
 		}
 
 		public void SetDisconnectedOnExit() { DisconnectedOnExit = true; }
@@ -852,13 +857,11 @@ namespace Aoc.CoreClient
 		/// <summary>The core's stamp of the copy received last.</summary>
 		public string Stamp { get; set; }
 
-		public void OnConnected()
-		{
-		}
+		/// <summary>On each connection the core sends its copy of the file again.</summary>
+		public void OnConnected() { Stamp = null; }
 
-		public void OnPermissions()
-		{
-		}
+		/// <summary>The user's rights changed: the core may now send another file of that name.</summary>
+		public void OnPermissions() { Stamp = null; }
 	}
 
 	/// <summary>Tells its users about each file that arrives complete in the folder (written there, or renamed into it).</summary>
