@@ -256,6 +256,7 @@ namespace Aoc
 				return false;
 			}
 			bar.SetMenus(doc.DocumentElement.ChildNodes.OfType<XmlElement>().Where(e => e.Name == "Menu").Select(BuildMenu));
+			ApplyStyles(bar.MenuStrip);
 			return true;
 		}
 

@@ -489,6 +489,7 @@ namespace Solvelin.Ace.UI
 
 		MziApplicationOptions m_Attached;
 		AceSkin m_Current;
+		bool m_Announced;
 
 		public event SkinEventHandler CurrentSkinChanged;
 		public int FontDelta { get; private set; }
@@ -535,6 +536,13 @@ namespace Solvelin.Ace.UI
 				if (!names.Contains(name, StringComparer.OrdinalIgnoreCase)) name = names[0];
 				string userCopy = AceFile.FindIgnoreCase(Path.Combine(AceFile.Instance.UserAppData, "Skins", name + ".skin"));
 				m_Current = new AceSkin(userCopy ?? Path.Combine(SkinsFolder, names.First(n => String.Equals(n, name, StringComparison.OrdinalIgnoreCase)) + ".skin"));
+				if (!m_Announced)
+				{
+					// The first skin of the run counts as a change from none, so its styles reach the menus.
+					m_Announced = true;
+					var h = CurrentSkinChanged;
+					if (h != null) h(this, new SkinEventArgs(m_Current.Name));
+				}
 				return m_Current;
 			}
 		}
