@@ -698,7 +698,10 @@ namespace Solvelin.Ace.UI
 			if (MziControl == null) return;
 			var item = MziControl.GetType().GetProperty("Item");
 			if (item != null && item.PropertyType == typeof(string))
+			{
 				ContextMenuStrip.Items.Add("פרטי הנייר", null, (s, e) => MziGui.Application.MenuCommand(this, "ExpandItem", (string)item.GetValue(MziControl, null)));
+				ContextMenuStrip.Items.Add("פרטי הנייר (חלון ממתין)", null, (s, e) => MziGui.Application.MenuCommand(this, "ExpandItemAlt", (string)item.GetValue(MziControl, null)));
+			}
 			ContextMenuStrip.Items.Add("מאפיינים", null, (s, e) => MziGui.Application.ShowPropertiesForObject(MziControl));
 		}
 
