@@ -506,9 +506,16 @@ namespace Solvelin.Ace.UI
 			{
 				if (e.Name != "CurrentSkin" && e.Name != "SkinImagesName") return;
 				m_Current = null;
-				var h = CurrentSkinChanged;
-				if (h != null) h(this, new SkinEventArgs(CurrentSkin.Name));
+				RaiseSkinChanged();
 			};
+		}
+
+		/// <summary>Tells the subscribers which skin is in use now.</summary>
+		void RaiseSkinChanged()
+		{
+			var h = CurrentSkinChanged;
+			AceSkin skin = CurrentSkin;
+			if (h != null && skin != null) h(this, new SkinEventArgs(skin.Name));
 		}
 
 		public List<string> GetAllSkinsNames()
@@ -540,8 +547,7 @@ namespace Solvelin.Ace.UI
 				{
 					// The first skin of the run counts as a change from none, so its styles reach the menus.
 					m_Announced = true;
-					var h = CurrentSkinChanged;
-					if (h != null) h(this, new SkinEventArgs(m_Current.Name));
+					RaiseSkinChanged();
 				}
 				return m_Current;
 			}
@@ -586,8 +592,7 @@ namespace Solvelin.Ace.UI
 			el.SetAttribute("Size", (style.Font.Size - FontDelta).ToString(System.Globalization.CultureInfo.InvariantCulture));
 			doc.Save(userCopy);
 			m_Current = null;
-			var h = CurrentSkinChanged;
-			if (h != null) h(this, new SkinEventArgs(CurrentSkin.Name));
+			RaiseSkinChanged();
 		}
 
 		/// <summary>Colours and font of one style.</summary>
@@ -630,8 +635,7 @@ namespace Solvelin.Ace.UI
 			{
 				f.Font = new Font(f.Font.FontFamily, f.Font.Size + delta, f.Font.Style);
 			}
-			var h = CurrentSkinChanged;
-			if (h != null && CurrentSkin != null) h(this, new SkinEventArgs(CurrentSkin.Name));
+			RaiseSkinChanged();
 		}
 	}
 

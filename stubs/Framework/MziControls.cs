@@ -159,10 +159,7 @@ namespace Solvelin.Ace.UI
 		/// <summary>A new control of this type, registered with the layout's controls.</summary>
 		public IMziControl CreateControl()
 		{
-			var c = (IMziControl)Activator.CreateInstance(Type);
-			MziSerializer.Register(c);
-			AceControlsManager.Instance.LoadedControls.Add(c);
-			return c;
+			return AceControlsManager.Instance.AddNew((IMziControl)Activator.CreateInstance(Type));
 		}
 
 		public override string ToString() { return Attribute.Description; }
@@ -197,6 +194,14 @@ namespace Solvelin.Ace.UI
 			string path = AceFile.FindIgnoreCase(dllPath);
 			if (path == null || !File.Exists(path)) return;
 			LoadFrom(Assembly.LoadFrom(path));
+		}
+
+		/// <summary>A new control joins the layout's controls (and can be referred to by its Id).</summary>
+		public IMziControl AddNew(IMziControl c)
+		{
+			MziSerializer.Register(c);
+			m_LoadedControls.Add(c);
+			return c;
 		}
 
 		public MziControlDescription GetMziControlDescription(string typeFullName)

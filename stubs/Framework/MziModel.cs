@@ -453,9 +453,7 @@ namespace Solvelin.Ace.UI
 		{
 			if (description == null) return null;
 			IMziControl c = description.CreateControl();
-			var article = new MziArticle();
-			article.ControlViewCollection.Add(new MziControlView { MziControl = c });
-			MziFrameWin frame = m_Mesh.OpenFrame(new MziSplitterPanel { Control = article }, Rectangle.Empty);
+			MziFrameWin frame = m_Mesh.OpenFrame(new MziSplitterPanel { Control = MziArticle.Showing(c) }, Rectangle.Empty);
 			frame.Text = c.Caption;
 			return c;
 		}
@@ -717,9 +715,7 @@ namespace Solvelin.Ace.UI
 		{
 			IMziControl old = MziControl;
 			IMziControl c = description.CreateControl();
-			var article = new MziArticle();
-			article.ControlViewCollection.Add(new MziControlView { MziControl = c });
-			Control = article;
+			Control = MziArticle.Showing(c);
 			if (old != null)
 			{
 				AceControlsManager.Instance.LoadedControls.Remove(old);
@@ -812,11 +808,7 @@ namespace Solvelin.Ace.UI
 		{
 			var c = template == null ? null : template.CreateObject() as IMziControl;
 			if (c == null) return;
-			MziSerializer.Register(c);
-			AceControlsManager.Instance.LoadedControls.Add(c);
-			var article = new MziArticle();
-			article.ControlViewCollection.Add(new MziControlView { MziControl = c });
-			Control = article;
+			Control = MziArticle.Showing(AceControlsManager.Instance.AddNew(c));
 		}
 	}
 
@@ -829,6 +821,14 @@ namespace Solvelin.Ace.UI
 		}
 
 		[Saveable] public MziControlViewCollection ControlViewCollection { get; private set; }
+
+		/// <summary>A new article showing the control.</summary>
+		public static MziArticle Showing(IMziControl c)
+		{
+			var article = new MziArticle();
+			article.ControlViewCollection.Add(new MziControlView { MziControl = c });
+			return article;
+		}
 
 		public IMziControl MziControl
 		{
