@@ -21,9 +21,12 @@ namespace Ace.Tests
 		[Fact]
 		public void FolderParametersExpandThroughTheCore()
 		{
-			using (var core = new TestCore())
+			using (var core = new TestCore(f => File.WriteAllText(f, File.ReadAllText(f).Replace("Name=\"demo\"", "Name=\"demo\" Home=\"users/demo\""))))
 			using (var user = new TestUser(core.Url))
 			{
+				var options = AceApplicationOptions.Load();
+				options.UserId = "demo";
+				options.SaveOptions();
 				string coreDir = Path.GetDirectoryName(core.DataFile);
 				string coreExe = Path.Combine(AceFile.Instance.RunDir, "..", "core", "core.exe");
 				Ui.Run(() =>
@@ -31,6 +34,7 @@ namespace Ace.Tests
 					AceApplication app = StartTests.Start();
 					Assert.Equal("לא ניתן לפתוח מחיצת " + Path.Combine(coreDir, "common/missing"), FolderMessage(app, "core:SamplesFolder;/missing"));
 					Assert.Equal("לא ניתן לפתוח מחיצת coreuser:nosuch;", FolderMessage(app, "CoreUser:NoSuch;"));
+					Assert.Equal("לא ניתן לפתוח מחיצת " + Path.Combine(coreDir, "users/demo/missing"), FolderMessage(app, "CoreUser:Home;/missing"));
 					Assert.Equal("לא ניתן לפתוח מחיצת " + Path.Combine(user.Folder, "missing"), FolderMessage(app, "%AppData%/missing"));
 					File.Move(coreExe, coreExe + ".away");
 					try

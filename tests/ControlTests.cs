@@ -92,6 +92,8 @@ namespace Ace.Tests
 					Assert.Same(placed, app.ObjectBrowser.Target);
 					Assert.True(app.ObjectBrowser.Visible);
 					Assert.True(app.Dirty);
+					panel.SplitAtPoint(new Point(panel.Width / 2, panel.Height / 2), Orientation.Vertical);
+					Assert.Same(((MultiSplitter)panel.Control).MziPanelCollection[0].ContextMenuStrip, ((Control)placed).ContextMenuStrip);
 					StartTests.Exit(app);
 				});
 			}

@@ -711,6 +711,11 @@ namespace Solvelin.Ace.UI
 
 		public static AceMessageBoxResult Show(IWin32Window owner, AceMessageBoxButtons buttons, AceMessageBoxResult defaultResult, string caption, string text)
 		{
+			// Mono's X11 driver shares its mouse-hover timer among all threads' message loops: a box asked
+			// for from another thread shows on the bar's thread.
+			var bar = MziGui.Application == null ? null : MziGui.Application.AceBar;
+			if (bar != null && !bar.IsDisposed && bar.InvokeRequired)
+				return (AceMessageBoxResult)bar.Invoke((Func<AceMessageBoxResult>)(() => Show(owner, buttons, defaultResult, caption, text)));
 			Logger.WriteInfo("Message: {0}: {1}", caption, text);
 			using (var f = new AceMessageBoxForm(buttons, defaultResult, caption, text))
 			{

@@ -792,6 +792,8 @@ namespace Solvelin.Ace.UI
 			bool horizontal = o == Orientation.Horizontal;
 			int at = horizontal ? p.Y : p.X, size = horizontal ? Height : Width;
 			if (at <= 0 || at >= size) return;
+			var moved = MziControl as System.Windows.Forms.Control;
+			if (moved != null && moved.ContextMenuStrip == ContextMenuStrip) moved.ContextMenuStrip = null;
 			var first = new MziSplitterPanel { Control = m_Content };
 			var split = new MultiSplitter { Orientation = o, Ratios = at + ";" + (size - at) };
 			split.MziPanelCollection.Add(first);

@@ -204,7 +204,7 @@ namespace AceCore
 				case "USERPROP":
 				{
 					var u = User(Part(p, 1));
-					var a = u == null ? null : u.Attribute(Part(p, 2));
+					var a = u == null ? null : u.Attributes().FirstOrDefault(x => String.Equals(x.Name.LocalName, Part(p, 2), StringComparison.OrdinalIgnoreCase));
 					return a == null ? "!error!no user property " + Part(p, 2) : a.Value;
 				}
 				case "SHUTDOWN":
