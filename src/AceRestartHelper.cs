@@ -51,6 +51,8 @@ namespace Solvelin.Ace.UI
 			string line = String.Join(" ", args.Select(a => a.Contains(" ") ? "\"" + a + "\"" : a)) + (String.IsNullOrEmpty(cmd) ? "" : " " + cmd);
 			Logger.WriteInfo("Restart: {0} {1}", Assembly.GetEntryAssembly().Location, line);
 			Process.Start(new ProcessStartInfo(Assembly.GetEntryAssembly().Location, line) { UseShellExecute = false });
+			// The bar goes first: its tray icon must not be left to a finalizer at exit.
+			if (MziGui.Application != null && MziGui.Application.AceBar != null) MziGui.Application.AceBar.Dispose();
 			Environment.Exit(0);
 		}
 	}

@@ -17,7 +17,17 @@ namespace Solvelin.Ace.Core.Init
 			Logger.WriteInfo("AceClient start {0}", String.Join(" ", args));
 			AceApplicationOptions options = AceApplicationOptions.Load();
 			var app = new AceApplication(options);
-			app.InitGui();
+			try
+			{
+				app.InitGui();
+			}
+			catch (AceException e)
+			{
+				Logger.WriteException(e, "AceClient start");
+				MessageBox.Show(e.Message, "מגמה 20/20", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
+				app.FinalCleanup();
+				return;
+			}
 			Application.Run(new MainForm());
 			app.FinalCleanup();
 		}
