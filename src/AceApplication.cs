@@ -623,6 +623,10 @@ namespace Solvelin.Ace.UI
 				{
 					folder = CoreClient.Instance.GetCorePath(prop);
 				}
+				else if (prop.StartsWith("!error"))
+				{
+					folder = prop;
+				}
 				OpenFolder(folder);
 			}
 			catch
@@ -1106,17 +1110,19 @@ namespace Solvelin.Ace.UI
 			psi.WorkingDirectory = fi.Directory.FullName;
 			psi.WindowStyle = ProcessWindowStyle.Minimized;
 			psi.Arguments = "-runcheck";
-			Process pr = Process.Start(psi);
-			bool exited = pr.WaitForExit(500);
-			if (exited)
+			using (Process pr = Process.Start(psi))
 			{
-				int ec = pr.ExitCode;
-				Logger.WriteInfo("Local server retc={0}", ec);
-				// 0 - error, server already running
-				// 1 - ok, server not running
-				if (ec == 1)
+				bool exited = pr.WaitForExit(500);
+				if (exited)
 				{
-					return true;
+					int ec = pr.ExitCode;
+					Logger.WriteInfo("Local server retc={0}", ec);
+					// 0 - error, server already running
+					// 1 - ok, server not running
+					if (ec == 1)
+					{
+						return true;
+					}
 				}
 			}
 			return false;
@@ -2077,7 +2083,7 @@ namespace Solvelin.Ace.UI
 				if (onInit && diffs != 1) return;
 
 				string screenStr = "מסך";
-				if (Screen.AllScreens.Length > 0)
+				if (Screen.AllScreens.Length > 1)
 				{
 					screenStr = "מסכים";
 				}
@@ -2447,6 +2453,7 @@ namespace Solvelin.Ace.UI
 					String iisError = TranslateWebErrorToHeb(CoreClient.Instance.GetInternetConnectionLastError());
 					MessageBox.Show(iisError, "שגיאה", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
 					ret = CoreUrlHelper.ShowFindCoreUrlForm(m_Options, IsSupportLocalCore());
+					if (ret.Result != DialogResult.OK) return;
 				}
 				WriteConnectionDataToRegistry(ret.IISUrl, ret.CoreUrl, ret.UserId, ret.Password);
 			}
@@ -2977,8 +2984,6 @@ namespace Solvelin.Ace.UI
 				layoutFilePath = LayoutDir + @"\Layout.ace";
 			}
 			
-			// A failure in building the XML returns before SaveLayoutEnd is raised, so
-			// SavingLayout stays true.
 			OnAceApplicationEvent(AceApplicationEventType.SaveLayoutBegin, null, null);
 			XmlDocument doc = new XmlDocument();
 			XmlElement root = null;
@@ -2988,6 +2993,7 @@ namespace Solvelin.Ace.UI
 			}
 			catch (Exception e)
 			{
+				OnAceApplicationEvent(AceApplicationEventType.SaveLayoutEnd, null, null);
 				n.Close();
 				NotifySaveFailure(e);
 				return;
@@ -2998,6 +3004,7 @@ namespace Solvelin.Ace.UI
 
 			if (!success)
 			{
+				OnAceApplicationEvent(AceApplicationEventType.SaveLayoutEnd, null, null);
 				n.Close();
 				NotifySaveFailure(new Aoc.AceException("Unable to save layout file {0}.", layoutFilePath));
 				return;
@@ -3479,6 +3486,7 @@ namespace Solvelin.Ace.UI
 
 			if (!success)
 			{
+				OnAceApplicationEvent(AceApplicationEventType.SaveLayoutEnd, null, null);
 				AceMessageBox.Show("בעייה בטיפול בקבצים", "Unable to save backup for layout file.\n");
 				return null;
 			}
@@ -4323,7 +4331,7 @@ namespace Solvelin.Ace.UI
 			{
 				return;
 			}
-			List<Control> ctrls = new List<Control>();
+			List<Control> ctrls = new List<Control>(System.Linq.Enumerable.OfType<Control>(LoadedControls));
 			foreach (Control c in ctrls)
 			{
 				if (!c.IsDisposed && !c.Disposing)

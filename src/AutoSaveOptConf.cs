@@ -133,20 +133,22 @@ namespace Solvelin.Ace.UI
 
         private void m_OpenFolderButton_Click(object sender, EventArgs e)
         {
-            FolderBrowserDialog dlg = new FolderBrowserDialog();
-            // The typed folder is resolved to a full path before it seeds the dialog. A null
-            // result leaves the dialog at its default folder.
-            string selectedFolder = AutoSaveManager.Instance.GetSaveFolderFullPath(m_OutFolderText.Text);
-            if (selectedFolder != null)
+            using (FolderBrowserDialog dlg = new FolderBrowserDialog())
             {
-                dlg.SelectedPath = selectedFolder;
+                // The typed folder is resolved to a full path before it seeds the dialog. A null
+                // result leaves the dialog at its default folder.
+                string selectedFolder = AutoSaveManager.Instance.GetSaveFolderFullPath(m_OutFolderText.Text);
+                if (selectedFolder != null)
+                {
+                    dlg.SelectedPath = selectedFolder;
+                }
+
+                DialogResult res = dlg.ShowDialog();
+                if (res != DialogResult.OK)
+                    return;
+
+                m_OutFolderText.Text = dlg.SelectedPath;
             }
-
-            DialogResult res = dlg.ShowDialog();
-            if (res != DialogResult.OK)
-                return;
-
-            m_OutFolderText.Text = dlg.SelectedPath;
         }
 
         bool SaveValues()
@@ -167,7 +169,9 @@ namespace Solvelin.Ace.UI
             }
 
             Options.AutoSaveFolder = m_OutFolderText.Text;
-            Options.DefaultFileType = m_DefaultFileTypeCbox.SelectedItem.ToString();
+            // A stored type that is not in the list selects nothing; it is then kept as it is.
+            if (m_DefaultFileTypeCbox.SelectedItem != null)
+                Options.DefaultFileType = m_DefaultFileTypeCbox.SelectedItem.ToString();
 
             if (m_ExactTimeRadio.Checked)
             {

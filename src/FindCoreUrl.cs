@@ -201,7 +201,7 @@ namespace Solvelin.Ace.UI
 					if (coreUrl == (Aoc.rx)(Aoc.rx_i)"^(.+)\\s+on")
 						coreUrl = Aoc.rx.D1;
 				}
-				if (!coreUrl.ToLower().StartsWith("net.tcp://"))
+				if (coreUrl != "" && !coreUrl.ToLower().StartsWith("net.tcp://"))
 					coreUrl = "net.tcp://" + coreUrl;
 			}
 			if ((IsInternet && string.IsNullOrEmpty(iisUrl)) ||

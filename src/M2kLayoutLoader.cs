@@ -70,7 +70,10 @@ namespace Solvelin.Ace.UI
 
             object varValue = null;
             if (rkLocal != null)
+            {
                 varValue = rkLocal.GetValue("PATH");
+                rkLocal.Close();
+            }
             if (varValue == null)
             {
                 Logger.WriteInfo("m2k path not found in registry {0}. reg failed  ", sSubKey);
@@ -120,7 +123,7 @@ namespace Solvelin.Ace.UI
             try
             {
                 ShowProgressWin();
-                string prog = @"m2k\m2k.exe";
+                string prog = m2kdir + @"\m2k.exe";
                 string cmdLine = string.Format(@"-convlaytoace ""{0}""", m2klay);
                 // Blocks this worker thread until the converter exits; ret is its exit code, 0
                 // meaning success.

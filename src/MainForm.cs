@@ -55,8 +55,8 @@ namespace Solvelin.Ace.UI
             int smallestTop = int.MaxValue;
             foreach (Screen s in Screen.AllScreens)
             {
-                // Working areas exclude the taskbar, so a top taskbar raises this value.
-                if (s.WorkingArea.Top < smallestTop) smallestTop = s.WorkingArea.Top;
+                // The screen's own top, so a top taskbar that hides does not uncover the form.
+                if (s.Bounds.Top < smallestTop) smallestTop = s.Bounds.Top;
             }
             return smallestTop;
         }

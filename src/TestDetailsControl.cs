@@ -255,6 +255,17 @@ namespace Solvelin.Ace.UI
         }
 
         #endregion
+
+        protected override void Dispose(bool disposing)
+        {
+            // Disposing the timer keeps it from ticking into disposed labels.
+            if (disposing && m_Timer != null)
+            {
+                m_Timer.Dispose();
+            }
+
+            base.Dispose(disposing);
+        }
     }
 
 }

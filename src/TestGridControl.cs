@@ -188,6 +188,7 @@ namespace Solvelin.Ace.UI
 
             Cluster.SetBounds(from + 1, to + 1, 0, 0);
             Cluster.Enabled = true; // enable (and update requeted rows)
+            ClearCellsHighlight();
         }
 
         /// <summary>
@@ -202,15 +203,14 @@ namespace Solvelin.Ace.UI
             if (updates.RowsCount < 0) return; // this message is informative only
             if (updates.Cells == null) return; // no data to update
 
-            // check new row count
-            if (m_Grid.RowCount != updates.RowsCount && m_Grid.InvokeRequired)
+            // this function can be called from a different thread; the grid changes on its own thread
+            if (m_Grid.InvokeRequired)
             {
                 Action a = () => OnClusterUpdate(updates);
                 m_Grid.Invoke(a);
                 return;
             }
 
-            // this function can be called from a different thread
             SetRowsCount(updates.RowsCount);
 
             // Zero rows means no matches; nothing is written to the grid.
@@ -256,8 +256,7 @@ namespace Solvelin.Ace.UI
                 }
             }
 
-            // Runs on every update, so expired highlights are only repainted when further updates
-            // arrive.
+            // Runs on every update and on every timer tick, so expired highlights are repainted.
             ClearCellsHighlight();
         }
 
@@ -269,8 +268,15 @@ namespace Solvelin.Ace.UI
         void SetRowsCount(int newCount)
         {
             int first = m_Grid.RowCount;
-            // Rows are only ever added, never removed, so a shrinking result keeps the extra rows.
-            if (newCount <= first) return;
+            if (newCount == first) return;
+            if (newCount < first)
+            {
+                // the removed rows' highlights go with them
+                lock (m_CellsToClearHighlight)
+                    for (int r = newCount; r < first; r++) m_CellsToClearHighlight.Remove(r);
+                m_Grid.RowCount = newCount;
+                return;
+            }
 
             m_Grid.Rows.Add(newCount - first);
         }
@@ -349,7 +355,11 @@ namespace Solvelin.Ace.UI
 
 
                 e.Graphics.DrawString(text, font, foregroud, e.CellBounds, fmt);
+                fmt.Dispose();
             }
+            background.Dispose();
+            foregroud.Dispose();
+            font.Dispose();
         }
 
         private void DataGridView_CellPainting(object sender, DataGridViewCellPaintingEventArgs e)
@@ -415,6 +425,7 @@ namespace Solvelin.Ace.UI
             foreground.Dispose();
             lines.Dispose();
             f.Dispose();
+            fmt.Dispose();
             e.Handled = true;
         }
 
@@ -452,9 +463,8 @@ namespace Solvelin.Ace.UI
         {
             bool selected = m_Grid.Rows[e.RowIndex].Selected;
             var celldata = m_Grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Tag as Celldata;
-            // Cells that have never received an update stay unpainted, yet Handled is still set by
-            // the caller.
-            if (celldata == null) return;
+            // Cells that have never received an update are painted empty.
+            if (celldata == null) celldata = new Celldata();
 
             object v = celldata.Value;
             string value = string.Empty;
@@ -515,6 +525,7 @@ namespace Solvelin.Ace.UI
             {
                 e.Graphics.DrawString(value, font, foreBrush, rf, fmt);
             }
+            fmt.Dispose();
         }
 
 

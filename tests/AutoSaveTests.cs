@@ -33,23 +33,34 @@ namespace Ace.Tests
 		}
 
 		[Fact]
-		public void AMissingFolderIsRefusedAndTheDialogStays()
+		public void AMissingFolderIsRefusedAndTheDialogStaysThenAnExistingOneIsSavedKeepingAnUnlistedFileType()
 		{
 			using (var core = new TestCore())
 			using (new TestUser(core.Url))
 			{
+				string folder = NewFolder();
 				Ui.Run(() =>
 				{
 					AceApplication app = StartTests.Start();
-					string message = null;
-					bool stayed = false;
+					AutoSaveOptions o = ((AceApplicationOptions)app.Options).AutoSaveOptions;
+					o.DefaultFileType = "xlsx";
+					string message = null, folderAfterRefusal = null;
+					bool stayedAfterSave = false;
 					OnDialog(c => c("m_OutFolderText").Text = "/no/such/folder", "m_OkButton");
 					Ui.AnswerMessageBox(AceMessageBoxResult.Ok, m => message = m);
-					OnDialog(c => stayed = true, "m_CancelButton");
+					OnDialog(c =>
+					{
+						folderAfterRefusal = o.AutoSaveFolder;
+						c("m_OutFolderText").Text = folder;
+					}, "m_OkButton");
+					OnDialog(c => stayedAfterSave = true, "m_CancelButton");
 					Open();
 					Assert.Equal("מחיצת שמירה לא קיימת", message);
-					Assert.True(stayed);
-					Assert.Equal("", ((AceApplicationOptions)app.Options).AutoSaveOptions.AutoSaveFolder);
+					Assert.Equal("", folderAfterRefusal);
+					Assert.False(stayedAfterSave);
+					var saved = AceApplicationOptions.Load().AutoSaveOptions;
+					Assert.Equal(folder, saved.AutoSaveFolder);
+					Assert.Equal("xlsx", saved.DefaultFileType);
 					StartTests.Exit(app);
 				});
 			}
@@ -74,11 +85,14 @@ namespace Ace.Tests
 						((CheckBox)c("m_MondayChk")).Checked = true;
 					}, "m_OkButton");
 					Open();
+					// What each reopened dialog shows, read while it is open.
+					bool exactMode = false, monday = false, rangeMode = false;
+					TimeSpan exactSeen = TimeSpan.Zero, startSeen = TimeSpan.Zero, endSeen = TimeSpan.Zero;
 					OnDialog(c =>
 					{
-						Assert.True(((RadioButton)c("m_ExactTimeRadio")).Checked);
-						Assert.Equal(exact.TimeOfDay, ((DateTimePicker)c("m_ExactTimePicker")).Value.TimeOfDay);
-						Assert.True(((CheckBox)c("m_MondayChk")).Checked);
+						exactMode = ((RadioButton)c("m_ExactTimeRadio")).Checked;
+						exactSeen = ((DateTimePicker)c("m_ExactTimePicker")).Value.TimeOfDay;
+						monday = ((CheckBox)c("m_MondayChk")).Checked;
 						((RadioButton)c("m_RangeTimeRadio")).Checked = true;
 						((DateTimePicker)c("m_RangeStartPicker")).Value = start;
 						((DateTimePicker)c("m_RangeEndPicker")).Value = end;
@@ -86,11 +100,17 @@ namespace Ace.Tests
 					Open();
 					OnDialog(c =>
 					{
-						Assert.True(((RadioButton)c("m_RangeTimeRadio")).Checked);
-						Assert.Equal(start.TimeOfDay, ((DateTimePicker)c("m_RangeStartPicker")).Value.TimeOfDay);
-						Assert.Equal(end.TimeOfDay, ((DateTimePicker)c("m_RangeEndPicker")).Value.TimeOfDay);
+						rangeMode = ((RadioButton)c("m_RangeTimeRadio")).Checked;
+						startSeen = ((DateTimePicker)c("m_RangeStartPicker")).Value.TimeOfDay;
+						endSeen = ((DateTimePicker)c("m_RangeEndPicker")).Value.TimeOfDay;
 					}, "m_CancelButton");
 					Open();
+					Assert.True(exactMode);
+					Assert.Equal(exact.TimeOfDay, exactSeen);
+					Assert.True(monday);
+					Assert.True(rangeMode);
+					Assert.Equal(start.TimeOfDay, startSeen);
+					Assert.Equal(end.TimeOfDay, endSeen);
 					StartTests.Exit(app);
 				});
 				var saved = AceApplicationOptions.Load().AutoSaveOptions;

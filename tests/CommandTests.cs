@@ -33,7 +33,7 @@ namespace Ace.Tests
 				{
 					AceApplication app = StartTests.Start();
 					Assert.Equal("לא ניתן לפתוח מחיצת " + Path.Combine(coreDir, "common/missing"), FolderMessage(app, "core:SamplesFolder;/missing"));
-					Assert.Equal("לא ניתן לפתוח מחיצת coreuser:nosuch;", FolderMessage(app, "CoreUser:NoSuch;"));
+					Assert.Equal("!error!no user property nosuch", FolderMessage(app, "CoreUser:NoSuch;"));
 					Assert.Equal("לא ניתן לפתוח מחיצת " + Path.Combine(coreDir, "users/demo/missing"), FolderMessage(app, "CoreUser:Home;/missing"));
 					Assert.Equal("לא ניתן לפתוח מחיצת " + Path.Combine(user.Folder, "missing"), FolderMessage(app, "%AppData%/missing"));
 					File.Move(coreExe, coreExe + ".away");

@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Aoc.Core;
+using Aoc.CoreClient;
 using Solvelin.Ace.UI;
 using Xunit;
 
@@ -40,6 +43,19 @@ namespace Ace.Tests
 					var name = (Celldata)view.Rows[1].Cells["name"].Tag;
 					Assert.Equal((string)rows[1].Attribute("Item"), name.Item.Symbol);
 					Assert.Equal(name.Item.Name, name.Value);
+					Assert.Equal(new[] { true, true, true, false }, view.Columns.Cast<DataGridViewColumn>().Take(4).Select(c => c.Frozen));
+
+					// An update from another thread with an unchanged row count reaches the grid on its own thread.
+					int uiThread = Thread.CurrentThread.ManagedThreadId;
+					var invalidatedOn = new List<int>();
+					view.Invalidated += (s, e) => invalidatedOn.Add(Thread.CurrentThread.ManagedThreadId);
+					var update = new ClusterUpdates { RowsCount = view.RowCount, Cells = new[] { new ClusterCellUpdate { RowIndex = 2, ColumnIndex = 3, Item = name.Item, Value = -1.5 } } };
+					var worker = new Thread(() => grid.OnClusterUpdate(update));
+					worker.Start();
+					Ui.WaitFor(() => !worker.IsAlive);
+					Assert.Equal(-1.5, ((Celldata)view.Rows[1].Cells[2].Tag).Value);
+					Assert.NotEmpty(invalidatedOn);
+					Assert.All(invalidatedOn, t => Assert.Equal(uiThread, t));
 					StartTests.Exit(app);
 				});
 			}

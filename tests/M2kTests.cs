@@ -23,6 +23,8 @@ namespace Ace.Tests
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "m2k-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
+			// the folder chosen for the conversion holds the converter
+			File.Copy(Path.Combine(Aoc.AceFile.Instance.RunDir, "m2k", "m2k.exe"), Path.Combine(dir, "m2k.exe"));
 			string lay = Path.Combine(dir, "old.lay");
 			File.WriteAllText(lay, text);
 			return lay;
@@ -40,8 +42,18 @@ namespace Ace.Tests
 				{
 					AceApplication app = StartTests.Start();
 					MziZone zone = app.ZoneCollection.SelectedZone;
-					Convert(zone, Lay(TwoTabs), false);
-					Ui.WaitFor(() => zone.WindowViewCollection.Count == 2 && zone.WindowViewCollection[1].MziNotebook.PageViewCollection.Count == 2);
+					string lay = Lay(TwoTabs), installed = Path.Combine(Aoc.AceFile.Instance.RunDir, "m2k", "m2k.exe");
+					// The converter found in the chosen folder runs, with none in the program's own m2k folder.
+					File.Move(installed, installed + ".away");
+					try
+					{
+						Convert(zone, lay, false);
+						Ui.WaitFor(() => zone.WindowViewCollection.Count == 2 && zone.WindowViewCollection[1].MziNotebook.PageViewCollection.Count == 2);
+					}
+					finally
+					{
+						File.Move(installed + ".away", installed);
+					}
 					MziNotebookView view = zone.WindowViewCollection[1];
 					Assert.Equal("יבוא ממגמה 2000", view.Caption);
 					Assert.Equal(new[] { "ראשון", "שני" }, view.MziNotebook.PageViewCollection.Select(v => v.MziPage.Caption));

@@ -138,6 +138,41 @@ namespace Ace.Tests
 			}
 		}
 
+		[Fact]
+		public void AFailedReconnectIsToldAndCancellingTheDialogThenEndsIt()
+		{
+			using (var core = new TestCore())
+			using (var full = new TestCore(data => File.WriteAllText(data, File.ReadAllText(data).Replace("MaxUsers=\"3\"", "MaxUsers=\"0\""))))
+			using (new TestUser(core.Url))
+			{
+				Ui.Run(() =>
+				{
+					AceApplication app = StartTests.Start();
+					var boxes = new List<string>();
+					Func<Form, bool> box = f =>
+					{
+						if (!f.GetType().FullName.StartsWith("System.Windows.Forms.MessageBox")) return false;
+						boxes.Add(f.Text);
+						Ui.All(f).OfType<Button>().First().PerformClick();
+						return true;
+					};
+					AnswerFindCore(c =>
+					{
+						Internet(c, HostPort(core.Url), "demo", "demo");
+						c("m_InternetUrlTxt").Text = HostPort(full.Url);
+					});
+					Ui.Answer(box);
+					Ui.Answer(f => f is FindCoreUrl && ClickCancel(f));
+					// Were the dialog reopened once more, a second box comes first, then this answer ends the loop.
+					Ui.Answer(box);
+					AnswerFindCore(c => Internet(c, HostPort(core.Url), "demo", "demo"));
+					app.OpenFindCoreWindow();
+					Assert.Equal(new[] { "שגיאה" }, boxes);
+					StartTests.Exit(app);
+				});
+			}
+		}
+
 		static bool ClickCancel(Form f)
 		{
 			((Button)Ui.All(f).First(x => x.Name == "m_CancelBtn")).PerformClick();
