@@ -19,12 +19,15 @@ namespace Ace.Tests
 			new Thread(() => convert.Invoke(loader, new object[] { Path.GetDirectoryName(lay), lay, -1, openFloat })).Start();
 		}
 
+		/// <summary>The converter shipped in the program's own m2k folder.</summary>
+		static string InstalledConverter { get { return Path.Combine(Aoc.AceFile.Instance.RunDir, "m2k", "m2k.exe"); } }
+
 		static string Lay(string text)
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "m2k-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			// the folder chosen for the conversion holds the converter
-			File.Copy(Path.Combine(Aoc.AceFile.Instance.RunDir, "m2k", "m2k.exe"), Path.Combine(dir, "m2k.exe"));
+			File.Copy(InstalledConverter, Path.Combine(dir, "m2k.exe"));
 			string lay = Path.Combine(dir, "old.lay");
 			File.WriteAllText(lay, text);
 			return lay;
@@ -42,7 +45,7 @@ namespace Ace.Tests
 				{
 					AceApplication app = StartTests.Start();
 					MziZone zone = app.ZoneCollection.SelectedZone;
-					string lay = Lay(TwoTabs), installed = Path.Combine(Aoc.AceFile.Instance.RunDir, "m2k", "m2k.exe");
+					string lay = Lay(TwoTabs), installed = InstalledConverter;
 					// The converter found in the chosen folder runs, with none in the program's own m2k folder.
 					File.Move(installed, installed + ".away");
 					try

@@ -43,6 +43,12 @@ namespace Ace.Tests
 			c("m_PasswsTxt").Text = password;
 		}
 
+		/// <summary>A core that refuses every named user: too many users are connected.</summary>
+		static TestCore CoreWithNoRoomForUsers()
+		{
+			return new TestCore(data => File.WriteAllText(data, File.ReadAllText(data).Replace("MaxUsers=\"3\"", "MaxUsers=\"0\"")));
+		}
+
 		static string HostPort(string url) { return url.Substring("net.tcp://".Length); }
 
 		[Fact]
@@ -111,7 +117,7 @@ namespace Ace.Tests
 		[Fact]
 		public void RefusalsAreShownAndTheDialogStays()
 		{
-			using (var core = new TestCore(data => File.WriteAllText(data, File.ReadAllText(data).Replace("MaxUsers=\"3\"", "MaxUsers=\"0\""))))
+			using (var core = CoreWithNoRoomForUsers())
 			using (new TestUser(core.Url))
 			{
 				Ui.Run(() =>
@@ -142,7 +148,7 @@ namespace Ace.Tests
 		public void AFailedReconnectIsToldAndCancellingTheDialogThenEndsIt()
 		{
 			using (var core = new TestCore())
-			using (var full = new TestCore(data => File.WriteAllText(data, File.ReadAllText(data).Replace("MaxUsers=\"3\"", "MaxUsers=\"0\""))))
+			using (var full = CoreWithNoRoomForUsers())
 			using (new TestUser(core.Url))
 			{
 				Ui.Run(() =>
