@@ -53,15 +53,15 @@ namespace Solvelin.Ace.UI
 			get { return Path.Combine(UserLayoutFolder, "Backup"); }
 		}
 
-		public AceApplication(AceApplicationOptions Options)
+		public AceApplication(AceApplicationOptions options)
 		{
 			Logger.WriteVerbose("AceApplication init");
 
-			Trace.Assert(Options != null);
+			Trace.Assert(options != null);
 
 			AceBase.Application = this;
 			m_StartTime = System.DateTime.Now;
-			this.m_Options = Options;
+			this.m_Options = options;
 			MziGui.PageLeftEdgeToolbars = true;
 			MziGui.NewPageWithFloatingWindow = true;
 			MziGui.AllowFramewinCrossings = true;
@@ -82,7 +82,7 @@ namespace Solvelin.Ace.UI
 				ImageLoader.Debug = true;
 			}
 
-			this.m_Options.PropertyChanged += new EventHandler(m_HandleOptionsPropertyChanged);
+			this.m_Options.PropertyChanged += new EventHandler(HandleOptionsPropertyChanged);
 			this.m_Options.PropertyChangedWithInfo += new PropertChangedEventHandler(HandleOptionsPropertyWithInfo);
 			SkinManager.CurrentSkinChanged += new SkinEventHandler(HandleCurrentSkinChanged);
 			OnAceApplicationEvent(AceApplicationEventType.BeforeLoadCurve, null, null);
@@ -2383,7 +2383,7 @@ namespace Solvelin.Ace.UI
 
 		#region methods
 		VoidDelegateBool m_ExitDelegate;
-		bool m_OnExistMethod;
+		bool m_OnExitMethod;
 
 		public void Exit()
 		{
@@ -2417,7 +2417,7 @@ namespace Solvelin.Ace.UI
 				return;
 			}
 
-			m_OnExistMethod = true;
+			m_OnExitMethod = true;
 			m_AppBar.Close();
 			if (!m_AppBar.Visible)
 			{
@@ -2430,7 +2430,7 @@ namespace Solvelin.Ace.UI
 				Application.Exit();
 			}
 
-			m_OnExistMethod = false;
+			m_OnExitMethod = false;
 		}
 
 		public void ProviderCommand(Object s)
@@ -3525,7 +3525,7 @@ namespace Solvelin.Ace.UI
 		#endregion
 
 		#region options
-		void m_HandleOptionsPropertyChanged(object sender, System.EventArgs e)
+		void HandleOptionsPropertyChanged(object sender, System.EventArgs e)
 		{
 			SaveOptions();
 		}
@@ -4472,14 +4472,14 @@ namespace Solvelin.Ace.UI
 		{
 			m_PopupNewsTimer = new System.Windows.Forms.Timer();
 			m_PopupNewsTimer.Interval = 500;
-			m_PopupNewsTimer.Tick += new EventHandler(Handlem_PopupNewsTimer);
+			m_PopupNewsTimer.Tick += new EventHandler(HandlePopupNewsTimer);
 			m_PopupNewsTimer.Start();
 		}
 		/// <summary>
 		/// Popups are skipped while not connected, so queued messages are not pushed after a
 		/// reconnect.
 		/// </summary>
-		private void Handlem_PopupNewsTimer(object sender, EventArgs e)
+		private void HandlePopupNewsTimer(object sender, EventArgs e)
 		{
 			// do not popUp messages when core is in off-line mode (after reconnect ) 
 			// because of heavy bandwidhth

@@ -37,7 +37,7 @@ namespace Solvelin.Ace.UI
 		private TextBox m_UserTxt;
 		private Label m_UserLabel;
 		private Label m_PassLabel;
-		private TextBox m_PasswsTxt;
+		private TextBox m_PasswordTxt;
 		private GroupBox groupBox1;
 		private Panel m_InternetPanel;
 		private TextBox m_InternetUrlTxt;
@@ -117,7 +117,7 @@ namespace Solvelin.Ace.UI
 						m_InternetUrlTxt.Text = m_Options.RemoteCoreUrl;
 				}
 				m_UserTxt.Text = m_Options.UserId;
-				m_PasswsTxt.Text = AceApplication.XorStringWithPassword(m_Options.Password, AceApplication.PasswordKey);
+				m_PasswordTxt.Text = AceApplication.XorStringWithPassword(m_Options.Password, AceApplication.PasswordKey);
 				m_InternetConnectRadio.Checked = m_Options.IsInternetCore;
 				IsInternet = m_InternetConnectRadio.Checked;
 				if (!IsInternet)
@@ -232,7 +232,7 @@ namespace Solvelin.Ace.UI
 				string token;
 
 				token = dealerHelper.GetToken(iisUrl,
-					m_UserTxt.Text, m_PasswsTxt.Text, "ace", "", ref parms);
+					m_UserTxt.Text, m_PasswordTxt.Text, "ace", "", ref parms);
 				
 				 
 				if ((token == null || token.StartsWith("!error!")))
@@ -291,7 +291,7 @@ namespace Solvelin.Ace.UI
 
 			CoreUrl = coreUrl;
 			UserId = m_UserTxt.Text;
-			Password = m_PasswsTxt.Text;
+			Password = m_PasswordTxt.Text;
             IISUrl = iisUrl;
 			if (IsInternet)
 			{
@@ -377,7 +377,7 @@ namespace Solvelin.Ace.UI
 			m_LocalPanel.Visible = m_LocalConnectRadio.Checked;
 			m_RemotePanel.Visible = m_RemoteConnectRadio.Checked;
 			m_InternetPanel.Visible = m_InternetConnectRadio.Checked;
-			m_PassLabel.Visible = m_PasswsTxt.Visible = m_InternetPanel.Visible;
+			m_PassLabel.Visible = m_PasswordTxt.Visible = m_InternetPanel.Visible;
 			m_UserTxt.Visible = m_UserLabel.Visible = !m_LocalPanel.Visible;
 			m_AdvanceInternet.Checked = false;
 
@@ -392,7 +392,7 @@ namespace Solvelin.Ace.UI
 			m_RemotePanel.Visible = m_RemoteConnectRadio.Checked;
 			m_InternetPanel.Visible = m_InternetConnectRadio.Checked;
 			m_LocalPanel.Visible = m_LocalConnectRadio.Checked;
-			m_PassLabel.Visible = m_PasswsTxt.Visible = m_InternetPanel.Visible;
+			m_PassLabel.Visible = m_PasswordTxt.Visible = m_InternetPanel.Visible;
 			m_UserTxt.Visible = m_UserLabel.Visible = !m_LocalPanel.Visible;
 		}
 
@@ -420,7 +420,7 @@ namespace Solvelin.Ace.UI
 			this.m_UserTxt = new TextBox();
 			this.m_UserLabel = new Label();
 			this.m_PassLabel = new Label();
-			this.m_PasswsTxt = new TextBox();
+			this.m_PasswordTxt = new TextBox();
 			this.groupBox1 = new GroupBox();
 			this.m_InternetPanel = new Panel();
 			this.m_IISLabel = new Label();
@@ -479,14 +479,14 @@ namespace Solvelin.Ace.UI
 			this.m_PassLabel.TabIndex = 8;
 			this.m_PassLabel.Text = "סיסמה";
 			// 
-			// m_PasswsTxt
+			// m_PasswordTxt
 			// 
-			this.m_PasswsTxt.Location = new Point(20, 114);
-			this.m_PasswsTxt.Name = "m_PasswsTxt";
-			this.m_PasswsTxt.RightToLeft = RightToLeft.No;
-			this.m_PasswsTxt.Size = new Size(70, 20);
-			this.m_PasswsTxt.TabIndex = 7;
-			this.m_PasswsTxt.UseSystemPasswordChar = true;
+			this.m_PasswordTxt.Location = new Point(20, 114);
+			this.m_PasswordTxt.Name = "m_PasswordTxt";
+			this.m_PasswordTxt.RightToLeft = RightToLeft.No;
+			this.m_PasswordTxt.Size = new Size(70, 20);
+			this.m_PasswordTxt.TabIndex = 7;
+			this.m_PasswordTxt.UseSystemPasswordChar = true;
 			// 
 			// groupBox1
 			// 
@@ -659,7 +659,7 @@ namespace Solvelin.Ace.UI
 			this.Controls.Add(this.m_CancelBtn);
 			this.Controls.Add(this.groupBox1);
 			this.Controls.Add(this.m_OkBtn);
-			this.Controls.Add(this.m_PasswsTxt);
+			this.Controls.Add(this.m_PasswordTxt);
 			this.Controls.Add(this.m_PassLabel);
 			this.Controls.Add(this.m_UserTxt);
 			this.Controls.Add(this.m_UserLabel);

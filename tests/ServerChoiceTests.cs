@@ -40,7 +40,7 @@ namespace Ace.Tests
 			c("m_IISUrlTxt").Text = signIn;
 			c("m_InternetUrlTxt").Text = "";
 			c("m_UserTxt").Text = user;
-			c("m_PasswsTxt").Text = password;
+			c("m_PasswordTxt").Text = password;
 		}
 
 		/// <summary>A core that refuses every named user: too many users are connected.</summary>
