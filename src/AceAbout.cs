@@ -235,15 +235,15 @@ namespace Solvelin.Ace.UI
 
         private string GetAocDayDBConnection()
         {
-            string hist = CoreClient.Instance.GetCoreProperty("AocDayDBConnection");
-            if (string.IsNullOrEmpty(hist))
+            string connection = CoreClient.Instance.GetCoreProperty("AocDayDBConnection");
+            if (string.IsNullOrEmpty(connection))
                 return "None";
-            if (Regex.IsMatch(hist.ToLower(), @"^data source\s*=\s*"))
+            if (Regex.IsMatch(connection.ToLower(), @"^data source\s*=\s*"))
             {
-                hist = CoreClient.Instance.GetCorePath(EScope.Post);
-                return "Data Source=" + hist;
+                connection = CoreClient.Instance.GetCorePath(EScope.Post);
+                return "Data Source=" + connection;
             }
-            return hist;
+            return connection;
         }
 
         private bool IsUseNetHistConnection()

@@ -316,14 +316,14 @@ namespace Solvelin.Ace.UI
 			}
 		}
 
-		private void WriteCacheSymbols(XmlDocument doc, XmlElement root, string xp1, string xp2, IEnumerable<string> symbols)
+		private void WriteCacheSymbols(XmlDocument doc, XmlElement root, string sectionName, string symbolName, IEnumerable<string> symbols)
 		{
-			XmlElement section = doc.CreateElement(xp1);
+			XmlElement section = doc.CreateElement(sectionName);
 			foreach (String symbol in symbols)
 			{
-				XmlElement category = doc.CreateElement(xp2);
-				category.InnerText = symbol;
-				section.AppendChild(category);
+				XmlElement symbolElement = doc.CreateElement(symbolName);
+				symbolElement.InnerText = symbol;
+				section.AppendChild(symbolElement);
 			}
 			root.AppendChild(section);
 		}
@@ -371,13 +371,13 @@ namespace Solvelin.Ace.UI
 		/// or empty input returns an empty string so callers can substitute a generic text. Unknown
 		/// errors are returned lowercased after a generic prefix.
 		/// </summary>
-		public static string TranslateWebErrorToHeb(string err0)
+		public static string TranslateWebErrorToHeb(string error)
 		{
-			if (string.IsNullOrEmpty(err0))
+			if (string.IsNullOrEmpty(error))
 			{
 				return "";
 			}
-			string err = err0.ToLower();
+			string err = error.ToLower();
 			if (err.Contains("the remote name could not be resolved"))
 			{
 				return "לא ניתן להתחבר, כתובת שרת לא חוקית \nDNS ERROR ";
@@ -898,9 +898,9 @@ namespace Solvelin.Ace.UI
 		{
 			Dictionary<string, string> idmap = new Dictionary<string, string>(); // old id to new id
 
-			int ctn1 = 1;
-			int ctn2 = 1;
-			int ctn3 = 1;
+			int controlNumber = 1;
+			int pageNumber = 1;
+			int notebookNumber = 1;
 
 			// LoadedControls
 			XmlNode n = el.SelectSingleNode("LoadedControls/Solvelin.Ace.UI.MziControlCollection");
@@ -914,7 +914,7 @@ namespace Solvelin.Ace.UI
 				XmlElement pf = pfn as XmlElement;
 				if (pf == null) continue;
 				string id = pf.GetAttribute("Id");
-				string newid = "@DCTRL_" + (ctn1++).ToString("0000");
+				string newid = "@DCTRL_" + (controlNumber++).ToString("0000");
 				// Dictionary.Add throws on a duplicate old id, so an input with repeated ids
 				// aborts the fixup.
 				idmap.Add(id, newid);
@@ -934,7 +934,7 @@ namespace Solvelin.Ace.UI
 				XmlElement p = pn as XmlElement;
 				if (p == null) continue;
 				string id = p.GetAttribute("Id");
-				string newid = "@DPAGE_" + (ctn2++).ToString("0000");
+				string newid = "@DPAGE_" + (pageNumber++).ToString("0000");
 				idmap.Add(id, newid);
 				p.SetAttribute("Id", newid);
 
@@ -961,7 +961,7 @@ namespace Solvelin.Ace.UI
 				XmlElement b = bn as XmlElement;
 				if (b == null) continue;
 				string id = b.GetAttribute("Id");
-				string newid = "@DBOOK_" + (ctn3++).ToString("0000") ;
+				string newid = "@DBOOK_" + (notebookNumber++).ToString("0000") ;
 				idmap.Add(id, newid);
 				b.SetAttribute("Id", newid);
 				XmlNodeList bpvl = b.SelectNodes("PageViewCollection/Solvelin.Ace.UI.MziPageViewCollection/Solvelin.Ace.UI.MziPageView");
@@ -1236,8 +1236,8 @@ namespace Solvelin.Ace.UI
 				// so the previous one can be restored from the menu. An explicit -lay file is
 				// never renamed. If the rename fails, the old layout is loaded as it is and no
 				// message is shown.
-				bool ShowChangeLayoutMessage = layoutVersion < 2 && !Aoc.Args.bopt("-lay");
-				if (ShowChangeLayoutMessage)
+				bool showChangeLayoutMessage = layoutVersion < 2 && !Aoc.Args.bopt("-lay");
+				if (showChangeLayoutMessage)
 				{
 					if (MoveOldLayout(layoutFilePath))
 					{
@@ -1247,7 +1247,7 @@ namespace Solvelin.Ace.UI
 					}
 					else
 					{
-						ShowChangeLayoutMessage = false;
+						showChangeLayoutMessage = false;
 					}
 				}
 
@@ -1301,7 +1301,7 @@ namespace Solvelin.Ace.UI
 
 				m_ZoneCollection.SelectedZone = m_SelectedZone;
 
-				if (ShowChangeLayoutMessage)
+				if (showChangeLayoutMessage)
 				{
 					AceMessageBox.Show(m_AppBar, AceMessageBoxButtons.Ok, AceMessageBoxResult.Ok,
 									   "פרישת מגמה 20/20",
@@ -1707,8 +1707,8 @@ namespace Solvelin.Ace.UI
 
 		private string GetPrevVersionLayoutFileName()
 		{
-			String s0 = Path.Combine(AceFile.Instance.UserAppData, LayoutDir);
-			return Path.Combine(s0, "Layout.ace.prv");
+			String layoutFolder = Path.Combine(AceFile.Instance.UserAppData, LayoutDir);
+			return Path.Combine(layoutFolder, "Layout.ace.prv");
 		}
 
 		public bool HasPrevVersionLayout
@@ -2200,7 +2200,7 @@ namespace Solvelin.Ace.UI
 
 			// Remove not needed MziNotebooks
 			XmlNode bn = layoutEl.SelectSingleNode("WindowCollection/Solvelin.Ace.UI.MziNotebookCollection");
-			HashSet<XmlElement> rib = new HashSet<XmlElement>();
+			HashSet<XmlElement> unusedBooks = new HashSet<XmlElement>();
 			HashSet<String> pids = new HashSet<String>(); // used pages
 			if (bn != null)
 			{
@@ -2214,7 +2214,7 @@ namespace Solvelin.Ace.UI
 						if (!bookIds.Contains(bid))
 						{
 							Logger.WriteInfo("Notebook {0} not needed and will not be saved", bid);
-							rib.Add(b);
+							unusedBooks.Add(b);
 						}
 						else
 						{
@@ -2234,7 +2234,7 @@ namespace Solvelin.Ace.UI
 						}
 					}
 				}
-				foreach (XmlNode n in rib)
+				foreach (XmlNode n in unusedBooks)
 				{
 					bn.RemoveChild(n);
 				}
@@ -2742,15 +2742,15 @@ namespace Solvelin.Ace.UI
 		private void DoAddinRegister(bool silent = false)
 		{
 			Logger.WriteInfo("AddinRegistry: Do AddinRegistry");
-			String menelet = ExcelAddInUtil.GetAddinIstallFolder();
-			if (menelet == null || !Directory.Exists(menelet))
+			String addinFolder = ExcelAddInUtil.GetAddinIstallFolder();
+			if (addinFolder == null || !Directory.Exists(addinFolder))
 			{
 				return;
 			}
 
 			String addinRegProgram = "adxregistrator.exe";
-			if (!File.Exists(Path.Combine(menelet, "AceExcelAddIn.dll"))
-				|| !File.Exists(Path.Combine(menelet, addinRegProgram)))
+			if (!File.Exists(Path.Combine(addinFolder, "AceExcelAddIn.dll"))
+				|| !File.Exists(Path.Combine(addinFolder, addinRegProgram)))
 			{
 				Logger.WriteError("AddinRegistry: AceExcelAddIn.dll file not found");
 				if (!silent)
@@ -2767,11 +2767,11 @@ namespace Solvelin.Ace.UI
 			try
 			{
 				oldDir = Directory.GetCurrentDirectory();
-				Directory.SetCurrentDirectory(menelet);
+				Directory.SetCurrentDirectory(addinFolder);
 			}
 			catch (Exception e)
 			{
-				Logger.WriteException(e, "AddinRegistry: fail to change dir to " + menelet);
+				Logger.WriteException(e, "AddinRegistry: fail to change dir to " + addinFolder);
 				if (!silent)
 				{
 					StopSplashScreen();
@@ -3147,12 +3147,12 @@ namespace Solvelin.Ace.UI
 
 			Random rand = new Random();
 			// Get existing zone ids
-			HashSet<String> cids = new HashSet<string>();
+			HashSet<String> zoneIds = new HashSet<string>();
 			foreach (MziZone z in m_ZoneCollection)
 			{
-				cids.Add(z.Id);
+				zoneIds.Add(z.Id);
 			}
-			string newid = GetUniqueId(rand, "zone", cids);
+			string newid = GetUniqueId(rand, "zone", zoneIds);
 			// set the zone's new id;
 			proto.SetAttribute("Id", newid);
 
@@ -4222,9 +4222,9 @@ namespace Solvelin.Ace.UI
 		{
 			MziNotebook notebook = sender as MziNotebook;
 			if (notebook == null) return false;
-			MziPageView mzp1 = notebook.PageViewCollection.SelectedPageView;
-			if (mzp1 == null) return false;
-			MziPage page = mzp1.MziPage;
+			MziPageView pageView = notebook.PageViewCollection.SelectedPageView;
+			if (pageView == null) return false;
+			MziPage page = pageView.MziPage;
 			if (page == null) return false;
 			switch (keyData)
 			{
@@ -4232,8 +4232,8 @@ namespace Solvelin.Ace.UI
 					OpenItemChooser(page, ItemChooserMode.FrameMode);
 					return true;
 				case Keys.F10:
-					if (mzp1.MziMesh == null) break;
-					mzp1.MziMesh.OpenNewFrameWindow();
+					if (pageView.MziMesh == null) break;
+					pageView.MziMesh.OpenNewFrameWindow();
 					return true;
 				case Keys.F3:
 					OpenItemChooser(page, ItemChooserMode.FindMode);
@@ -4301,14 +4301,14 @@ namespace Solvelin.Ace.UI
 
 		public void BringToFront()
 		{
-			Form f1 = this.AceBar;
-			if (f1 == null)
+			Form bar = this.AceBar;
+			if (bar == null)
 			{
 				return;
 			}
-			f1.Activate();
-			SetForegroundWindow(f1.Handle);
-			f1.BringToFront();
+			bar.Activate();
+			SetForegroundWindow(bar.Handle);
+			bar.BringToFront();
 		}
 
 		bool m_SuspendDesktopAlerts = false;
@@ -4519,8 +4519,8 @@ namespace Solvelin.Ace.UI
 		{
 			if (CoreClient.Instance.CoreUrl == m_Options.LocalCoreUrl)
 			{
-				string rmt0 = CoreClient.Instance.GetCoreProperty("RemoteCoreUrl");
-				if (!String.IsNullOrEmpty(rmt0)) m_Options.RemoteCoreUrl = rmt0;
+				string remoteCoreUrl = CoreClient.Instance.GetCoreProperty("RemoteCoreUrl");
+				if (!String.IsNullOrEmpty(remoteCoreUrl)) m_Options.RemoteCoreUrl = remoteCoreUrl;
 			}
 			ParamTreeHelper.Instance.UpdateCoreClientParams();
 		}

@@ -167,19 +167,19 @@ namespace Solvelin.Ace.UI
 					this.Cursor = Cursors.WaitCursor;
 					int waitIntervalms = 200;
 					DateTime start = DateTime.Now;
-					int num = 1;
-					bool w = false;
+					int attempt = 1;
+					bool connected = false;
 						while ((DateTime.Now - start).TotalSeconds < 20)
 					{
-						Aoc.Logger.WriteVerbose("Try to connect to {0} - try {1}", coreUrl, num++);
+						Aoc.Logger.WriteVerbose("Try to connect to {0} - try {1}", coreUrl, attempt++);
 						if (Aoc.CoreClient.CoreClient.Instance.TestConnection(coreUrl))
 						{
-							w = true;
+							connected = true;
 							break;
 						}
 						System.Threading.Thread.Sleep(waitIntervalms);
 					}
-					if (!w)
+					if (!connected)
 					{
 						Aoc.Logger.WriteError("Fail to connect to Local core");
 					}

@@ -123,11 +123,11 @@ namespace Solvelin.Ace.UI
             {
                 // Hidden last column whose Tag carries the row's column-zero update; painting
                 // reads its Item to spot branch header rows.
-                DataGridViewTextBoxColumn col4 = new DataGridViewTextBoxColumn();
-                if (col4 == null) throw new AceException("cannot create special column");
-                col4.Name = "Special";
-                col4.Visible = false;
-                m_Grid.Columns.Add(col4);
+                DataGridViewTextBoxColumn specialColumn = new DataGridViewTextBoxColumn();
+                if (specialColumn == null) throw new AceException("cannot create special column");
+                specialColumn.Name = "Special";
+                specialColumn.Visible = false;
+                m_Grid.Columns.Add(specialColumn);
 
                 m_Grid.ResumeLayout();
             }
@@ -289,7 +289,7 @@ namespace Solvelin.Ace.UI
         {
             Brush background = new SolidBrush(Color.Navy);
 
-            Brush foregroud = new SolidBrush(Color.Yellow);
+            Brush foreground = new SolidBrush(Color.Yellow);
             Font font = new Font("Arial", 9, FontStyle.Regular);
 
             // draw background
@@ -335,7 +335,7 @@ namespace Solvelin.Ace.UI
                 fmt.Alignment = StringAlignment.Near;
                 fmt.LineAlignment = StringAlignment.Center;
 
-                string osrc = text;
+                string originalText = text;
                 // cut the last text
                 while (text.Length > 5 && e.Graphics.MeasureString(text, font).Width > e.CellBounds.Width)
                 {
@@ -343,10 +343,10 @@ namespace Solvelin.Ace.UI
                 }
 
                 DataGridViewCell cellInfo = m_Grid.Rows[e.RowIndex].Cells[e.ColumnIndex];
-                if (osrc != text)
+                if (originalText != text)
                 {
 
-                    cellInfo.ToolTipText = osrc;
+                    cellInfo.ToolTipText = originalText;
                 }
                 else
                 {
@@ -354,11 +354,11 @@ namespace Solvelin.Ace.UI
                 }
 
 
-                e.Graphics.DrawString(text, font, foregroud, e.CellBounds, fmt);
+                e.Graphics.DrawString(text, font, foreground, e.CellBounds, fmt);
                 fmt.Dispose();
             }
             background.Dispose();
-            foregroud.Dispose();
+            foreground.Dispose();
             font.Dispose();
         }
 
