@@ -443,12 +443,12 @@ namespace Solvelin.Ace.UI
 		private void SwitchCoresThread()
 		{
 			// wait some time to ensure core is up and reachable
-			long sleepTime = 5000;
+			int sleepTime = 5000;
 			// Sleep comes first so the local core gets time to start before the first probe.
 			string localCore;
 			do
 			{
-				Thread.Sleep((int)sleepTime);
+				Thread.Sleep(sleepTime);
 				localCore = m_Options.LocalCoreUrl;
 				if (CoreClient.Instance.CoreUrl == localCore)
 				{
@@ -723,8 +723,7 @@ namespace Solvelin.Ace.UI
 		{
 			try
 			{
-				String srcDir = layoutDir;
-				srcDir = Path.Combine(layoutDir, "Mdi");
+				String srcDir = Path.Combine(layoutDir, "Mdi");
 
 				String mdiLayFile = AceFile.Instance.GetFile(null, srcDir, "Layout.ace");
 
@@ -737,8 +736,7 @@ namespace Solvelin.Ace.UI
 
 				if (!String.IsNullOrEmpty(curLayFile))
 				{
-					DateTime tdt = DateTime.Now;
-					string backupSuffix = tdt.ToString("yyyy.MM.dd-HH.mm.ss");
+					string backupSuffix = DateTime.Now.ToString("yyyy.MM.dd-HH.mm.ss");
 					string fBackup = Path.Combine(AceFile.Instance.UserAppData, layoutDir, String.Format("layout{0}.ace", backupSuffix));
 					Logger.WriteInfo("Backbup layout file from {0} to {1}", curLayFile, fBackup);
 					File.Move(curLayFile, fBackup);
@@ -1037,12 +1035,8 @@ namespace Solvelin.Ace.UI
 			
 			AceCommandManager.Clear();
 
-			long oldMemorySize = System.GC.GetTotalMemory(false);
-
 			System.GC.Collect();
 			System.GC.WaitForPendingFinalizers();
-
-			long newMemorySize = System.GC.GetTotalMemory(false);
 		}
 
 
@@ -1236,7 +1230,7 @@ namespace Solvelin.Ace.UI
 				// so the previous one can be restored from the menu. An explicit -lay file is
 				// never renamed. If the rename fails, the old layout is loaded as it is and no
 				// message is shown.
-				bool showChangeLayoutMessage = layoutVersion < 2 && !Aoc.Args.bopt("-lay");
+				bool showChangeLayoutMessage = layoutVersion < m_CurrentLayoutVersion && !Aoc.Args.bopt("-lay");
 				if (showChangeLayoutMessage)
 				{
 					if (MoveOldLayout(layoutFilePath))
@@ -1795,9 +1789,7 @@ namespace Solvelin.Ace.UI
 				RemoveDetailsZoneFromElement(layoutEl);
 				Logger.WriteInfo("Starting loading layout...");
 				
-				String lz = layoutEl.GetAttribute("LazyLoading");
-				bool l0 = Convert.ToBoolean(lz);
-				LazyLoading = l0;
+				LazyLoading = Convert.ToBoolean(layoutEl.GetAttribute("LazyLoading"));
 
 				// Load common controls
 				long t0 = sw.ElapsedMilliseconds;
@@ -2170,7 +2162,6 @@ namespace Solvelin.Ace.UI
 		/// </summary>
 		static void RemoveOrphanControls(XmlElement layoutEl)
 		{
-			String lout2 = layoutEl.OuterXml;
 			XmlNode zel = layoutEl.SelectSingleNode("ZoneCollection/Solvelin.Ace.UI.MziZoneCollection");
 			if (zel == null)
 			{
@@ -2466,17 +2457,16 @@ namespace Solvelin.Ace.UI
 		void SetClientUpdateInterval(bool local, bool isInternet)
 		{
 			int interval = 500;
-			int fip = 100;
+			int forceInterval = 100;
 			if (!local)
 			{
 				// remote or internet
 				interval = 1000;
-				fip = 500;
+				forceInterval = 500;
 			}
-			int bup = interval;
-			AocHistUser.CoreUpdateInterval = bup;
-			AocItemTradesClient.CoreUpdateInterval = bup;
-			AocHistUser.ForceUpdateInterval = fip;
+			AocHistUser.CoreUpdateInterval = interval;
+			AocItemTradesClient.CoreUpdateInterval = interval;
+			AocHistUser.ForceUpdateInterval = forceInterval;
 			int maxItemCount = 50;
 			if (local)
 			{
@@ -2626,8 +2616,7 @@ namespace Solvelin.Ace.UI
 		{
 			String fname = AceSkinManager.Instance.CurrentSkin.SkinPath;
 			fname = Path.GetFileName(fname);
-			string res = Path.Combine(AceFile.Instance.UserAppData, "Skins", fname);
-			return res;
+			return Path.Combine(AceFile.Instance.UserAppData, "Skins", fname);
 		}
 
 		ItemChooserMode StringToItemChooserMode(String s)
@@ -2826,8 +2815,7 @@ namespace Solvelin.Ace.UI
 
 		public override System.Xml.XmlElement GetXmlElement(System.Xml.XmlDocument doc)
 		{
-			var ret = InternalGetXmlElement(doc);
-			return ret;
+			return InternalGetXmlElement(doc);
 		}
 
 		/// <summary>
@@ -3327,7 +3315,6 @@ namespace Solvelin.Ace.UI
 				return;
 			}
 			string fx = "אזור_" + z.Caption + ".ace";
-			string fn = @"Layouts\" + fx;
 			SaveFileDialog ofd = new SaveFileDialog();
 			ofd.Filter = "ACE files (*.ace)|*.ace|All files (*.*)|*.*";
 			ofd.InitialDirectory = UserLayoutFolder;
@@ -3673,8 +3660,7 @@ namespace Solvelin.Ace.UI
 
 		public string GetServerConnectionString(string dbName)
 		{
-			string result = null;
-			return result;
+			return null;
 		}
 
 		public void OpenConnectionStringDialog(string dbName)

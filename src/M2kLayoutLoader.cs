@@ -461,8 +461,7 @@ namespace Solvelin.Ace.UI
             // Direct loading is used only when the patching of older files is turned off.
             if (IsOldM2KLay == false)
             {
-                temp = MziObjectTemplate.Load(fileName);
-                return temp;
+                return MziObjectTemplate.Load(fileName);
             }
 
             try

@@ -480,7 +480,6 @@ namespace Solvelin.Ace.UI
                 }
             }
 
-            DataGridViewCell cellx = m_Grid.Rows[e.RowIndex].Cells[e.ColumnIndex];
             Color forecolor = Color.Black;
             Color background = Color.WhiteSmoke;
             Color lines = Color.LightGray;
