@@ -27,7 +27,7 @@ namespace Solvelin.Ace.UI
 		const int WM_COPYDATA = 74;
 		const int WM_MAINTENANCE = 122;
 
-		#region enums
+		#region delegates
 		private delegate void VoidDelegateBool(bool b);
 		#endregion
 
@@ -2301,12 +2301,10 @@ namespace Solvelin.Ace.UI
 			}
 		}
 
-		#region ok
 		public void ErrorMessage(string message, string sender, string subject
 			)
 		{
 		}
-		#endregion
 
 		public void ErrorMessage(string message)
 		{
