@@ -936,11 +936,11 @@ namespace Solvelin.Ace.UI
 				idmap.Add(id, newid);
 				p.SetAttribute("Id", newid);
 
-				XmlNode mm2 = p.SelectSingleNode("MziMesh/Solvelin.Ace.UI.MziMesh");
-				if (mm2 != null)
+				XmlNode mesh = p.SelectSingleNode("MziMesh/Solvelin.Ace.UI.MziMesh");
+				if (mesh != null)
 				{
 					// remove link to control - will default to the left top
-					mm2.Attributes.RemoveNamedItem("ActivePanelId");
+					mesh.Attributes.RemoveNamedItem("ActivePanelId");
 				}
 
 				FixupPageControls(p, idmap);
@@ -1131,17 +1131,17 @@ namespace Solvelin.Ace.UI
 		static string GetLocalCorePath()
 		{
 			string coreFile = @"core.exe";
-			string pth0 = System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
-			string pth = Path.Combine(pth0, @"..\core", coreFile);
-			if (pth0 == (rx)(rx_i)@"bin\\(debug|release)\\?$")
+			string appBase = System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
+			string path = Path.Combine(appBase, @"..\core", coreFile);
+			if (appBase == (rx)(rx_i)@"bin\\(debug|release)\\?$")
 			{
 				// if we are runningn VS in form: %F0%\bin\debug\
 				string config = rx.D0.ToLower();
-				pth = Path.Combine(rx.Pre, @"..\AceCore\AceCoreServer", config, coreFile); 
+				path = Path.Combine(rx.Pre, @"..\AceCore\AceCoreServer", config, coreFile); 
 			}
-			if (File.Exists(pth))
+			if (File.Exists(path))
 			{
-				return pth;
+				return path;
 			}
 			return null;
 		}
@@ -2080,25 +2080,25 @@ namespace Solvelin.Ace.UI
 					screenStr = "מסכים";
 				}
 
-				string q1;
+				string question;
 				if ( diffs == 1)
 				{
-					q1 = String.Format("הפרישה אינה תואמת את הרזולוציה של ה{0}. האם לנסות לתקן?", screenStr);
+					question = String.Format("הפרישה אינה תואמת את הרזולוציה של ה{0}. האם לנסות לתקן?", screenStr);
 				}
 				else if (diffs == 2)
 				{
-					q1 = String.Format("הפרישה אינה תואמת את גודל שולחן העבודה של {0}. האם לנסות לתקן?", screenStr);
+					question = String.Format("הפרישה אינה תואמת את גודל שולחן העבודה של {0}. האם לנסות לתקן?", screenStr);
 				}
 				else
 				{
-					q1 = String.Format("הפרישה מותאמת ל{0}. האם להמשיך ולבצע תיקון אטומטי?", screenStr);
+					question = String.Format("הפרישה מותאמת ל{0}. האם להמשיך ולבצע תיקון אטומטי?", screenStr);
 				}
 
-				string q2 = "התאמת פרישת החלונות ל" + screenStr;
+				string title = "התאמת פרישת החלונות ל" + screenStr;
 				if (!onInit)
 				{
 					StopSplashScreen();
-					AceMessageBoxResult res = AceMessageBox.Show(AceMessageBoxButtons.YesNo, AceMessageBoxResult.Yes, q2, q1);
+					AceMessageBoxResult res = AceMessageBox.Show(AceMessageBoxButtons.YesNo, AceMessageBoxResult.Yes, title, question);
 
 					if (res == AceMessageBoxResult.Yes)
 					{
@@ -2168,14 +2168,14 @@ namespace Solvelin.Ace.UI
 				return;
 			}
 			HashSet<String> bookIds = new HashSet<string>();
-			foreach (XmlNode zel2 in zel.ChildNodes)
+			foreach (XmlNode zoneNode in zel.ChildNodes)
 			{
-				XmlNode wvn = zel2.SelectSingleNode("WindowViewCollection/Solvelin.Ace.UI.MziNotebookViewCollection");
+				XmlNode wvn = zoneNode.SelectSingleNode("WindowViewCollection/Solvelin.Ace.UI.MziNotebookViewCollection");
 				if (wvn != null)
 				{
-					foreach (XmlNode wvn2 in wvn.ChildNodes)
+					foreach (XmlNode viewNode in wvn.ChildNodes)
 					{
-						XmlElement wve = wvn2 as XmlElement;
+						XmlElement wve = viewNode as XmlElement;
 						if (wve != null)
 						{
 							String bookId = wve.GetAttribute("MziNotebook");
@@ -2196,9 +2196,9 @@ namespace Solvelin.Ace.UI
 			if (bn != null)
 			{
 				
-				foreach (XmlNode bn2 in bn.ChildNodes)
+				foreach (XmlNode bookNode in bn.ChildNodes)
 				{
-					XmlElement b = bn2 as XmlElement;
+					XmlElement b = bookNode as XmlElement;
 					if ( b != null)
 					{
 						string bid = b.GetAttribute("Id");
@@ -2246,10 +2246,10 @@ namespace Solvelin.Ace.UI
 					{
 						// DrawnPanelCollection is stripped from every kept page before its control
 						// ids are collected.
-						XmlNode df2 = pce.SelectSingleNode("DrawnPanelCollection");
-						if (df2 != null)
+						XmlNode drawnPanels = pce.SelectSingleNode("DrawnPanelCollection");
+						if (drawnPanels != null)
 						{
-							pce.RemoveChild(df2);
+							pce.RemoveChild(drawnPanels);
 						}
 						MziControlCollection.SetRequiredControlsFromPage(pce, cids);
 					}
@@ -3204,11 +3204,11 @@ namespace Solvelin.Ace.UI
 						ctrids.Add(oldid, newid);
 						cct.SetAttribute("Id", newid);
 
-						XmlNode mm2 = cct.SelectSingleNode("MziMesh/Solvelin.Ace.UI.MziMesh");
-						if (mm2 != null)
+						XmlNode mesh = cct.SelectSingleNode("MziMesh/Solvelin.Ace.UI.MziMesh");
+						if (mesh != null)
 						{
 							// remove link to control - will default to the left top
-							mm2.Attributes.RemoveNamedItem("ActivePanelId");
+							mesh.Attributes.RemoveNamedItem("ActivePanelId");
 						}
 
 						FixupPageControls(cct, ctrids);
@@ -3298,10 +3298,10 @@ namespace Solvelin.Ace.UI
 				}
 			}
 
-			MziZone z0 = new MziZone();
-			z0.LoadFromElement(proto);
-			m_ZoneCollection.Add(z0);
-			m_ZoneCollection.SelectedZone = z0;
+			MziZone newZone = new MziZone();
+			newZone.LoadFromElement(proto);
+			m_ZoneCollection.Add(newZone);
+			m_ZoneCollection.SelectedZone = newZone;
 			return true;
 		}
 
@@ -3331,8 +3331,8 @@ namespace Solvelin.Ace.UI
 				}
 				if (AceFile.Instance.IsSysPath(fx))
 				{
-					String msg2 = "לא ניתן לשמור קבצים למחיצת " + AceFile.Instance.RunDir;
-					AceMessageBox.Show(this.Caption, msg2);
+					String msg = "לא ניתן לשמור קבצים למחיצת " + AceFile.Instance.RunDir;
+					AceMessageBox.Show(this.Caption, msg);
 					return;
 				}
 				SaveZone(z, fx);
@@ -3499,8 +3499,8 @@ namespace Solvelin.Ace.UI
 				}
 				if (AceFile.Instance.IsSysPath(f))
 				{
-					String msg2 = "לא ניתן לשמור קבצים למחיצת " + AceFile.Instance.RunDir;
-					AceMessageBox.Show(this.Caption, msg2);
+					String msg = "לא ניתן לשמור קבצים למחיצת " + AceFile.Instance.RunDir;
+					AceMessageBox.Show(this.Caption, msg);
 					return;
 				}
 				SaveLayout(cleanOrphans, f);
@@ -4085,11 +4085,11 @@ namespace Solvelin.Ace.UI
 
 		private void HandleCurrentSkinChanged(object sender, SkinEventArgs e)
 		{
-			var ms1 = this.GetMenuDrawStyle("");
-			var ms2 = this.GetMenuDrawStyle("Checked");
-			var ms3 = this.GetMenuDrawStyle("Selected");
-			var ms4 = this.GetMenuDrawStyle("Border");
-			AocMenuManager.Instance.SetDrawStyles(ms1, ms2, ms3, ms4);
+			var normalStyle = this.GetMenuDrawStyle("");
+			var checkedStyle = this.GetMenuDrawStyle("Checked");
+			var selectedStyle = this.GetMenuDrawStyle("Selected");
+			var borderStyle = this.GetMenuDrawStyle("Border");
+			AocMenuManager.Instance.SetDrawStyles(normalStyle, checkedStyle, selectedStyle, borderStyle);
 
 			aiefarm.SetBackgroundColor(GetDrawStyle("").BackColor);
 
@@ -4679,9 +4679,9 @@ namespace Solvelin.Ace.UI
 		public void RestartM2k()
 		{
 			String msg = "בחרת לחזור למגמה ישנה";
-			AceMessageBoxResult res2 = AceMessageBox.Show(AceMessageBoxButtons.YesNo, AceMessageBoxResult.Yes,
+			AceMessageBoxResult res = AceMessageBox.Show(AceMessageBoxButtons.YesNo, AceMessageBoxResult.Yes,
 									"הפעלת מגמה ישנה", msg);
-			if (res2 != AceMessageBoxResult.Yes)
+			if (res != AceMessageBoxResult.Yes)
 			{
 				return;
 			}
@@ -4690,9 +4690,9 @@ namespace Solvelin.Ace.UI
 			msg = Locale.GetString("האם תרצה לשמור את הפרישה?");
 			SuspendDesktopAlerts = true;
 
-			res2 = AceMessageBox.Show(AceMessageBoxButtons.YesNo, AceMessageBoxResult.Yes,
+			res = AceMessageBox.Show(AceMessageBoxButtons.YesNo, AceMessageBoxResult.Yes,
 				Locale.GetString("שמירת פרישה"), msg);
-			if (res2 == AceMessageBoxResult.Yes)
+			if (res == AceMessageBoxResult.Yes)
 			{
 				SaveLayout(true, null);
 			}
@@ -4720,9 +4720,9 @@ namespace Solvelin.Ace.UI
 			if (!ok) // fail to run old M2k
 			{
 				msg = "הפעלת מגמה ישנה נכשלה, האם לצאת ?";
-				res2 = AceMessageBox.Show(AceMessageBoxButtons.YesNo, AceMessageBoxResult.Yes,
+				res = AceMessageBox.Show(AceMessageBoxButtons.YesNo, AceMessageBoxResult.Yes,
 					Locale.GetString("הפעלת מגמה ישנה"), msg);
-				if (res2 == AceMessageBoxResult.No)
+				if (res == AceMessageBoxResult.No)
 				{
 					return;
 				}
@@ -4756,9 +4756,9 @@ namespace Solvelin.Ace.UI
 				x = s.WorkingArea.X + s.WorkingArea.Width / 2;
 				y = s.WorkingArea.Y + s.WorkingArea.Height / 2;
 				// Centres on the main window's screen, clamped to non-negative coordinates.
-				int x1 = Math.Max(x - ccw.Size.Width / 2, 0);
-				int y1 = Math.Max(y - ccw.Size.Height / 2, 0);
-				ccw.Location = new Point(x1, y1);
+				int left = Math.Max(x - ccw.Size.Width / 2, 0);
+				int top = Math.Max(y - ccw.Size.Height / 2, 0);
+				ccw.Location = new Point(left, top);
 				MziGui.Application.ExtraWindowCollection.Add(ccw);
 			}
 			if (ccw.WindowState != FormWindowState.Normal)

@@ -307,9 +307,9 @@ namespace Solvelin.Ace.UI
                 else
                     doc.Load(m2klayfname);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Logger.WriteException(ex1, @"failed to read m2k layout file info");
+                Logger.WriteException(ex, @"failed to read m2k layout file info");
                 AceMessageBox.Show("טעינת תצורת מגמה", "שגיאה בטעינת תצורת מגמה");
                 return;
             }

@@ -417,9 +417,8 @@ namespace Solvelin.Ace.UI
             r.Inflate(0, -1);
             e.Graphics.DrawRectangle(lines, r);
 
-            Rectangle r2 = e.CellBounds;
             Font f = new Font("David", 9, FontStyle.Bold);
-            e.Graphics.DrawString(field, f, foreground, r2, fmt);
+            e.Graphics.DrawString(field, f, foreground, e.CellBounds, fmt);
 
             background.Dispose();
             foreground.Dispose();
