@@ -143,28 +143,28 @@ namespace Solvelin.Ace.UI
         public static List<IPItem> GetAvailableThubPaths()
         {
             m_LastThubListChache.Clear();
-            string val = GetThubPathFromReg();
-            List<string> thcoms = GetAvailableThcomThubPaths();
+            string registryPath = GetThubPathFromReg();
+            List<string> thubPaths = GetAvailableThcomThubPaths();
 
-            if (thcoms == null)
+            if (thubPaths == null)
             {
-                thcoms = new List<string>();
+                thubPaths = new List<string>();
             }
 
-            if (!string.IsNullOrEmpty(val))
+            if (!string.IsNullOrEmpty(registryPath))
             {
                 // The registry path goes first so it keeps its entry when another path yields the
                 // same URL.
-                thcoms.Insert(0, val);    
+                thubPaths.Insert(0, registryPath);    
             }
 
             HashSet<string> urls = new HashSet<string>();
 
-            for (int i = 0; i < thcoms.Count; i++)
+            for (int i = 0; i < thubPaths.Count; i++)
             {
                 // Paths are lowercased before lookup and storage. Entries are de-duplicated by
                 // URL, keeping the first path.
-                string thubPath = thcoms[i].ToLower();
+                string thubPath = thubPaths[i].ToLower();
                 string url = GetThubCoreUrl(thubPath);
                 if (url != null && !urls.Contains(url))
                 {
