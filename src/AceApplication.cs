@@ -1701,8 +1701,7 @@ namespace Solvelin.Ace.UI
 
 		private string GetPrevVersionLayoutFileName()
 		{
-			String layoutFolder = Path.Combine(AceFile.Instance.UserAppData, LayoutDir);
-			return Path.Combine(layoutFolder, "Layout.ace.prv");
+			return Path.Combine(UserLayoutFolder, "Layout.ace.prv");
 		}
 
 		public bool HasPrevVersionLayout
