@@ -4737,12 +4737,13 @@ namespace Solvelin.Ace.UI
 
 			// look for an existing chat window
 			ChatControlWindow ccw = null;
-			// The loop stops at the first open chat window. If the collection holds only closed
-			// windows, or a non-chat window comes last, ccw holds the last value it was assigned.
+			// The loop stops at the first open chat window; a closed one is never reused, so ccw
+			// stays null when no chat window is open.
 			foreach (ExtraWindow el in MziGui.Application.ExtraWindowCollection)
 			{
 				ccw = el as ChatControlWindow;
 				if (ccw != null && ccw.WindowStatus != ExtraWindow.Status.Closed) break;
+				ccw = null;
 			}
 
 			if (ccw == null)

@@ -85,6 +85,11 @@ namespace Ace.Tests
 					var chats = app.ExtraWindowCollection.OfType<ChatControlWindow>().ToList();
 					Assert.Single(chats);
 					Assert.True(chats[0].Visible);
+					chats[0].Close();
+					AceApplication.OpenChatControl();
+					ChatControlWindow reopened = app.ExtraWindowCollection.OfType<ChatControlWindow>().Last();
+					Assert.NotSame(chats[0], reopened);
+					Assert.True(reopened.Visible);
 					StartTests.Exit(app);
 				});
 			}
